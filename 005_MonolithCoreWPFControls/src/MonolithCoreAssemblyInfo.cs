@@ -1,0 +1,3 @@
+using System.Windows;
+
+[assembly: System.Runtime.InteropServices.ComVisible(false)]

@@ -1,0 +1,25 @@
+using System;
+using System.Windows.Forms;
+
+namespace Monolith
+{
+  static class Program
+    {
+        /// <summary>
+        /// The main entry point for the application.
+        /// </summary>
+        [STAThread]
+        static void Main()
+        {
+
+            // Both calls must run before the first window is created.
+            Application.EnableVisualStyles();
+            Application.SetCompatibleTextRenderingDefault(false);
+
+			
+
+            Application.Run(new MonoForm());
+        }
+    }
+
+}

@@ -1,0 +1,14 @@
+using System.Windows.Controls;
+
+namespace WPFControlExtensions
+{
+    /// <summary>
+    /// A TextBlock subclass that adds no members; any styling comes from elsewhere.
+    /// </summary>
+    public class UITextBlockLabel : TextBlock
+    {
+        public UITextBlockLabel()
+        {
+        }
+    }
+}
