@@ -5,10 +5,11 @@ namespace WPFControlExtensions
     /// <summary>
     /// A TextBlock subclass that adds no members; any styling comes from elsewhere.
     /// </summary>
-    public class UITextBlockLabel : TextBlock
+    public partial class UITextBlockLabel : TextBlock
     {
         public UITextBlockLabel()
         {
+            InitializeComponent();
         }
     }
 }
