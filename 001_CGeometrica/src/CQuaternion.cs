@@ -473,9 +473,9 @@ namespace CGeometrica
                 // This uses sqrt(trace) and not sqrt(1 + trace), so for the identity, where the
                 // trace is 4 including M[15], s = 4 and q0 = 1.
                 s = Math.Sqrt(trace) * 2;
-                q1 = (_m.M[9] - _m.M[6]) / s;  // 1/(4w)
-                q2 = (_m.M[2] - _m.M[8]) / s;
-                q3 = (_m.M[4] - _m.M[1]) / s;
+                q1 = (_m.M[6] - _m.M[9]) / s;  // 1/(4w)
+                q2 = (_m.M[8] - _m.M[2]) / s;
+                q3 = (_m.M[1] - _m.M[4]) / s;
                 q0 = 0.25 * s;
             }
             else if (Math.Abs(_m.M[0]) > Math.Abs(_m.M[5]) && Math.Abs(_m.M[0]) > Math.Abs(_m.M[10]))
@@ -484,7 +484,7 @@ namespace CGeometrica
 	            q1 = 0.25 * s;
 	            q2 = (_m.M[4] + _m.M[1]) / s;
 	            q3 = (_m.M[2] + _m.M[8]) / s;
-	            q0 = (_m.M[9] - _m.M[6]) / s;
+	            q0 = (_m.M[6] - _m.M[9]) / s;
             }
             else if (Math.Abs(_m.M[5]) > Math.Abs(_m.M[10]))
             {
@@ -492,7 +492,7 @@ namespace CGeometrica
 	            q1 = (_m.M[4] + _m.M[1]) / s;
 	            q2 = 0.25f * s;
 	            q3 = (_m.M[9] + _m.M[6]) / s;
-	            q0 = (_m.M[2] - _m.M[8]) / s;
+	            q0 = (_m.M[8] - _m.M[2]) / s;
             }
             else
             {
@@ -500,7 +500,7 @@ namespace CGeometrica
 	            q1 = (_m.M[2] + _m.M[8]) / s;
 	            q2 = (_m.M[9] + _m.M[6]) / s;
 	            q3 = 0.25f * s;
-	            q0 = (_m.M[4] - _m.M[1]) / s;
+	            q0 = (_m.M[1] - _m.M[4]) / s;
             }
 
             // Normalizing absorbs rounding from a matrix that is not exactly orthogonal.

@@ -208,7 +208,7 @@ namespace RenderingGeneric
 
         // set camera
 
-        public RenderingPass Camera(Viewer _camera, bool changeCameraSize, RenderingSwitch _switch = null, int _width = 0, int _height = 0)
+        public RenderingPass Camera(Viewer _camera, bool changeCameraSize = false, RenderingSwitch _switch = null, int _width = 0, int _height = 0)
         {
             // Only the camera is stored. The size arguments play no part in the step.
             RenderingStep.PassDelegate dg = delegate(RenderingPass pass)

@@ -46,7 +46,7 @@ namespace RenderingGeneric {
         /// ignored then, so an entry cannot join UISetters later. Values Create rejects are dropped
         /// silently.
         /// </summary>
-        public void Set(string _name, object _value, bool _isObservable) {
+        public void Set(string _name, object _value, bool _isObservable = false) {
             UniformSetter us = null;
             if (TryGetValue(_name, out us)) {
                 us.ValueObject = _value;
@@ -61,7 +61,7 @@ namespace RenderingGeneric {
             }
         }
 
-        public void SetIfNotThere(string _name, object _value, bool _isObservable) {
+        public void SetIfNotThere(string _name, object _value, bool _isObservable = false) {
             if (ContainsKey(_name))
                 return;
             Set(_name, _value, _isObservable);

@@ -15,6 +15,10 @@ namespace RenderingGeneric
             Left = 1,
             Right = 2, 
             Middle = 4,
+            LEFT = Left,
+            LEFT_BUTTON = Left,
+            RIGHT = Right,
+            MIDDLE = Middle,
         }
         /// <summary>
         /// Zero when the event carries no wheel movement.

@@ -1,0 +1,7 @@
+namespace RenderingGeneric
+{
+    public interface IRenderable
+    {
+        void Render(RenderingContext rc);
+    }
+}

@@ -1,0 +1,10 @@
+namespace RenderingGeneric
+{
+    /// <summary>
+    /// Anything that can be bound to a texture register: textures and render targets.
+    /// </summary>
+    public interface ITexture
+    {
+        void BindAt(int i);
+    }
+}
