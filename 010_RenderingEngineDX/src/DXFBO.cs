@@ -4,6 +4,8 @@ using SharpDX.DXGI;
 using SharpDX.Toolkit.Graphics;
 using System;
 using RenderingGeneric;
+using Texture=SharpDX.Toolkit.Graphics.Texture;
+using MapFlags=SharpDX.Direct3D11.MapFlags;
 
 
 namespace RenderingEngineDX
@@ -210,7 +212,7 @@ namespace RenderingEngineDX
                             dataStream.Seek((py * db.RowPitch) + (px * 4), System.IO.SeekOrigin.Begin);
                             // Maps the stored value from -1..1 to 0..1; e.g. 0.0 becomes 0.5 and
                             // 1.0 stays 1.0.
-                            z[p] = ((float)dataStream.ReadFloat() + 1.0f) * 0.5f;
+                            z[p] = ((float)dataStream.Read<float>() + 1.0f) * 0.5f;
                         }
                         p++;
                     }

@@ -16,6 +16,7 @@ using Texture=RenderingGeneric.Texture;
 using Texture3D=RenderingGeneric.Texture3D;
 using BlendState=SharpDX.Toolkit.Graphics.BlendState;
 using RasterizerState=SharpDX.Toolkit.Graphics.RasterizerState;
+using MapFlags=SharpDX.Direct3D11.MapFlags;
 
 namespace RenderingEngineDX
 {
@@ -276,7 +277,7 @@ namespace RenderingEngineDX
                         s.Seek(py * b.RowPitch + px * 4, SeekOrigin.Begin);
                         // Maps the stored value from [-1, 1] to [0, 1]: -1 gives 0, 0 gives 0.5
                         // and 1 gives 1.
-                        z[i] = (s.ReadFloat() + 1) * 0.5f;
+                        z[i] = (s.Read<float>() + 1) * 0.5f;
                     }
                     ++i;
                 }

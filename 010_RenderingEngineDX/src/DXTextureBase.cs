@@ -3,6 +3,8 @@ using SharpDX.Direct3D11;
 using SharpDX.Toolkit;
 using SharpDX.Toolkit.Graphics;
 using RenderingGeneric;
+using SamplerState=SharpDX.Toolkit.Graphics.SamplerState;
+using Texture2D=SharpDX.Toolkit.Graphics.Texture2D;
 
 namespace RenderingEngineDX
 {

@@ -249,6 +249,14 @@ namespace RenderingEngineDX
             SetVertex(VertexCount, x, y, z);
         }
 
+        public virtual void AddVertex(double x, double y, double z, double nx, double ny, double nz)
+        {
+            // Like SetVertex(i, p, n): the texture slots keep whatever they held.
+            int i = VertexCount;
+            SetVertex(i, x, y, z);
+            SetNormal(i, nx, ny, nz);
+        }
+
 
         public virtual void AddVertex(double x, double y, double z, double nx, double ny, double nz, double u, double v)
         {

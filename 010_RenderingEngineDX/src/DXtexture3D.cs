@@ -4,6 +4,7 @@ using SharpDX.Direct3D11;
 using SharpDX.Toolkit;
 using SharpDX.Toolkit.Graphics;
 using RenderingGeneric;
+using SamplerState=SharpDX.Toolkit.Graphics.SamplerState;
 
 namespace RenderingEngineDX
 {
