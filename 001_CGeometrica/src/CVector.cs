@@ -190,6 +190,16 @@ namespace CGeometrica
             z = v1.z + v2.z;
         }
 
+        /// <summary>
+        /// asigna la combinación v1*s1 + v2*s2
+        /// </summary>
+        public void Sum(CVector v1, double s1, CVector v2, double s2)
+        {
+            x = v1.x * s1 + v2.x * s2;
+            y = v1.y * s1 + v2.y * s2;
+            z = v1.z * s1 + v2.z * s2;
+        }
+
         public void Difference(CVector v1, CVector v2)
         {
             x = v1.x - v2.x;
@@ -264,6 +274,21 @@ namespace CGeometrica
             // A zero vector has no direction and is left unchanged.
             if (l == 0) return 0;
             double f = 1d / l;
+            x *= f;
+            y *= f;
+            z *= f;
+            return l;
+        }
+
+        /// <summary>
+        /// escala el vector al módulo _length y retorna su módulo anterior
+        /// </summary>
+        public double Normalize(double _length)
+        {
+            double l = this.Length;
+            // A zero vector has no direction and is left unchanged.
+            if (l == 0) return 0;
+            double f = _length / l;
             x *= f;
             y *= f;
             z *= f;

@@ -93,6 +93,12 @@ namespace CGeometrica
             y += v.y;
         }
 
+        public void Add(CVector2 v, double scale)
+        {
+            x += v.x * scale;
+            y += v.y * scale;
+        }
+
         public void Subtract(CVector2 v)
         {
             x -= v.x;

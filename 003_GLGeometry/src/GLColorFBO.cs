@@ -62,6 +62,8 @@ namespace GLGeometry {
             // BuildBuffer returns at once after the first call, so only the first Bind allocates
             // textures.
             BuildBuffer();
+            // Bound first: the draw buffers set below belong to the bound framebuffer.
+            GL.BindFramebuffer(FramebufferTarget.FramebufferExt, FBOId);
             GL.PushAttrib(AttribMask.ViewportBit);
             GL.Viewport(0,0,Width,Height);
             if (BufferCount == 1) {
@@ -77,8 +79,6 @@ namespace GLGeometry {
                 GL.Disable(EnableCap.Blend);
                 GL.BlendFuncSeparate(BlendingFactorSrc.One, BlendingFactorDest.Zero, BlendingFactorSrc.One, BlendingFactorDest.Zero);
             }
-
-            GL.BindFramebuffer(FramebufferTarget.FramebufferExt, FBOId);
         }
 
         /// <summary>

@@ -169,7 +169,7 @@ namespace GLGeometry
                     UInt32 z = 0xFFFFFFFF;
 
                   
-                    GL.ReadBuffer(ReadBufferMode.ColorAttachment0Ext);
+                    GL.ReadBuffer(ReadBufferMode.ColorAttachment0);
                     GL.ReadPixels<byte>(0, 0, TextureSize, TextureSize, PixelFormat.Rgba, PixelType.UnsignedByte, TextureData);
                     GL.ReadPixels<UInt32>(0, 0, TextureSize, TextureSize, PixelFormat.DepthComponent, PixelType.UnsignedInt, TextureDataDepth);
 
@@ -387,6 +387,16 @@ GLGeometry.Properties.Resources.blurY_fs);
         public override void ViewportResized(double w, double h)
         {
             base.ViewportResized(w, h);
+        }
+
+
+        /// <summary>
+        /// Prints and clears every GL error raised since the last check.
+        /// </summary>
+        public override void CheckError(string _where)
+        {
+            for (ErrorCode e = GL.GetError(); e != ErrorCode.NoError; e = GL.GetError())
+                Console.WriteLine("GL error " + e + " at " + _where);
         }
 
 
@@ -696,8 +706,6 @@ GLGeometry.Properties.Resources.blurY_fs);
             // so later matrix loads affect the model view.
             GL.Viewport(0, 0, (int)Viewport.ViewportWidth, (int)Viewport.ViewportHeight);
             GL.MatrixMode(MatrixMode.Texture);
-            GL.LoadIdentity();
-            GL.MatrixMode(MatrixMode.Color);
             GL.LoadIdentity();
             GL.MatrixMode(MatrixMode.Projection);
             GL.LoadIdentity();

@@ -1,0 +1,9 @@
+#version 110
+
+// Lines in the plain drawing colour.
+uniform vec4 uColor;  // Draw.Color
+
+void main()
+{
+  gl_FragColor = uColor;
+}

@@ -1,0 +1,13 @@
+#version 110
+
+// Lines and polylines drawn with Draw.Line, Draw.BeginLines or Draw.BeginPolyline: the vertex
+// (attribute 0) placed by the model and projection-view matrices.
+attribute vec3 aVertex;
+
+uniform mat4 uMMatrix4;   // model matrix
+uniform mat4 uPVMatrix4;  // projection * view
+
+void main()
+{
+  gl_Position = uPVMatrix4 * (uMMatrix4 * vec4(aVertex, 1.0));
+}
