@@ -1,6 +1,6 @@
 using System;
 using CGeometrica;
-using DalteVo;
+using Daltevo;
 using System.Drawing;
 using System.Drawing.Drawing2D;
 

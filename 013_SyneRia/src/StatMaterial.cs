@@ -103,23 +103,23 @@ namespace SyneRia
             Stock[(int)MATERIALTYPES.UNIT].Price = 1;
             Stock[(int)MATERIALTYPES.UNIT].YieldStress = 1;
 
-            Stock[(int)MATERIALTYPES.HSS] = new StatMaterial("High Strength Steel[4340]");
+            Stock[(int)MATERIALTYPES.HIGHSTRENGTHSTEEL] = new StatMaterial("High Strength Steel[4340]");
 
-            Stock[(int)MATERIALTYPES.HSS].Em = 2.1e11;
-            Stock[(int)MATERIALTYPES.HSS].Gm = 7.6e10;
-            Stock[(int)MATERIALTYPES.HSS].Density = 7800;
-            Stock[(int)MATERIALTYPES.HSS].Poisson = 0.29;
-            Stock[(int)MATERIALTYPES.HSS].Price = 0.25;
-            Stock[(int)MATERIALTYPES.HSS].YieldStress = 1.24e9;//Pa
+            Stock[(int)MATERIALTYPES.HIGHSTRENGTHSTEEL].Em = 2.1e11;
+            Stock[(int)MATERIALTYPES.HIGHSTRENGTHSTEEL].Gm = 7.6e10;
+            Stock[(int)MATERIALTYPES.HIGHSTRENGTHSTEEL].Density = 7800;
+            Stock[(int)MATERIALTYPES.HIGHSTRENGTHSTEEL].Poisson = 0.29;
+            Stock[(int)MATERIALTYPES.HIGHSTRENGTHSTEEL].Price = 0.25;
+            Stock[(int)MATERIALTYPES.HIGHSTRENGTHSTEEL].YieldStress = 1.24e9;//Pa
 
-            Stock[(int)MATERIALTYPES.SS] = new StatMaterial("Stainless Steel[304]");
+            Stock[(int)MATERIALTYPES.STAINLESSSTEEL] = new StatMaterial("Stainless Steel[304]");
 
-            Stock[(int)MATERIALTYPES.SS].Em = 2.1e11;
-            Stock[(int)MATERIALTYPES.SS].Gm = 7.6e10;
-            Stock[(int)MATERIALTYPES.SS].Density = 7800;
-            Stock[(int)MATERIALTYPES.SS].Poisson = 0.28;
-            Stock[(int)MATERIALTYPES.SS].Price = 2.7;
-            Stock[(int)MATERIALTYPES.SS].YieldStress = 2.4e8;//Pa
+            Stock[(int)MATERIALTYPES.STAINLESSSTEEL].Em = 2.1e11;
+            Stock[(int)MATERIALTYPES.STAINLESSSTEEL].Gm = 7.6e10;
+            Stock[(int)MATERIALTYPES.STAINLESSSTEEL].Density = 7800;
+            Stock[(int)MATERIALTYPES.STAINLESSSTEEL].Poisson = 0.28;
+            Stock[(int)MATERIALTYPES.STAINLESSSTEEL].Price = 2.7;
+            Stock[(int)MATERIALTYPES.STAINLESSSTEEL].YieldStress = 2.4e8;//Pa
 
             Stock[(int)MATERIALTYPES.CONCRETE] = new StatMaterial("Concrete");
 
@@ -131,16 +131,16 @@ namespace SyneRia
             Stock[(int)MATERIALTYPES.CONCRETE].Price = 0.05;
             Stock[(int)MATERIALTYPES.CONCRETE].YieldStress = 2.5e7;//Pa
 
-            Stock[(int)MATERIALTYPES.WOOD_OAK] = new StatMaterial("Oak");
+            Stock[(int)MATERIALTYPES.OAK] = new StatMaterial("Oak");
 
-            Stock[(int)MATERIALTYPES.WOOD_OAK].Em = 10000000000.0;
-            Stock[(int)MATERIALTYPES.WOOD_OAK].Density = 713.80099996579997;
-            Stock[(int)MATERIALTYPES.WOOD_OAK].Poisson = 0.2;
+            Stock[(int)MATERIALTYPES.OAK].Em = 10000000000.0;
+            Stock[(int)MATERIALTYPES.OAK].Density = 713.80099996579997;
+            Stock[(int)MATERIALTYPES.OAK].Poisson = 0.2;
 
             // G = E / (2(1+ν)). For oak: 0.5 × 1e10 / 1.2 ≈ 4.17e9 Pa.
-            Stock[(int)MATERIALTYPES.WOOD_OAK].Gm = 0.5 * Stock[(int)MATERIALTYPES.WOOD_OAK].Em / (1.0 + Stock[(int)MATERIALTYPES.WOOD_OAK].Poisson);
-            Stock[(int)MATERIALTYPES.WOOD_OAK].Price = 0;
-            Stock[(int)MATERIALTYPES.WOOD_OAK].YieldStress = 4e7;//Pa
+            Stock[(int)MATERIALTYPES.OAK].Gm = 0.5 * Stock[(int)MATERIALTYPES.OAK].Em / (1.0 + Stock[(int)MATERIALTYPES.OAK].Poisson);
+            Stock[(int)MATERIALTYPES.OAK].Price = 0;
+            Stock[(int)MATERIALTYPES.OAK].YieldStress = 4e7;//Pa
 
             Stock[(int)MATERIALTYPES.RUBBER] = new StatMaterial("Rubber");
 
@@ -152,14 +152,14 @@ namespace SyneRia
             Stock[(int)MATERIALTYPES.RUBBER].Price = 0;
             Stock[(int)MATERIALTYPES.RUBBER].YieldStress = 0;//Pa
 
-            Stock[(int)MATERIALTYPES.GFRP] = new StatMaterial("GFRP laminate");
+            Stock[(int)MATERIALTYPES.GRP] = new StatMaterial("GFRP laminate");
 
-            Stock[(int)MATERIALTYPES.GFRP].Em = 2.6e10;
-            Stock[(int)MATERIALTYPES.GFRP].Density = 1800;
-            Stock[(int)MATERIALTYPES.GFRP].Poisson = 0.28;
-            Stock[(int)MATERIALTYPES.GFRP].Gm = 10000000000;
-            Stock[(int)MATERIALTYPES.GFRP].Price = 3.9;
-            Stock[(int)MATERIALTYPES.GFRP].YieldStress = 1.25e8;
+            Stock[(int)MATERIALTYPES.GRP].Em = 2.6e10;
+            Stock[(int)MATERIALTYPES.GRP].Density = 1800;
+            Stock[(int)MATERIALTYPES.GRP].Poisson = 0.28;
+            Stock[(int)MATERIALTYPES.GRP].Gm = 10000000000;
+            Stock[(int)MATERIALTYPES.GRP].Price = 3.9;
+            Stock[(int)MATERIALTYPES.GRP].YieldStress = 1.25e8;
 
             Stock[(int)MATERIALTYPES.GLASS] = new StatMaterial("Glass");
 
@@ -170,35 +170,35 @@ namespace SyneRia
             Stock[(int)MATERIALTYPES.GLASS].Price = 1.35;
             Stock[(int)MATERIALTYPES.GLASS].YieldStress = 3.5e9;//Pa
 
-            Stock[(int)MATERIALTYPES.CFRP_GRAPHITE] = new StatMaterial("Carbon Fibre Laminate (Graphite)");
+            Stock[(int)MATERIALTYPES.CARBONFRP] = new StatMaterial("Carbon Fibre Laminate (Graphite)");
 
-            Stock[(int)MATERIALTYPES.CFRP_GRAPHITE].Em = 1.25e11;
-            Stock[(int)MATERIALTYPES.CFRP_GRAPHITE].Density = 1500;
-            Stock[(int)MATERIALTYPES.CFRP_GRAPHITE].Poisson = 0.28;
-            Stock[(int)MATERIALTYPES.CFRP_GRAPHITE].Gm = 5.3e10;
-            Stock[(int)MATERIALTYPES.CFRP_GRAPHITE].Price = 110.0;
-            Stock[(int)MATERIALTYPES.CFRP_GRAPHITE].YieldStress = 2e8;
+            Stock[(int)MATERIALTYPES.CARBONFRP].Em = 1.25e11;
+            Stock[(int)MATERIALTYPES.CARBONFRP].Density = 1500;
+            Stock[(int)MATERIALTYPES.CARBONFRP].Poisson = 0.28;
+            Stock[(int)MATERIALTYPES.CARBONFRP].Gm = 5.3e10;
+            Stock[(int)MATERIALTYPES.CARBONFRP].Price = 110.0;
+            Stock[(int)MATERIALTYPES.CARBONFRP].YieldStress = 2e8;
 
            
 
-            Stock[(int)MATERIALTYPES.EPS_TP] = new StatMaterial("EPS ThermoPlastic");
+            Stock[(int)MATERIALTYPES.EPS] = new StatMaterial("EPS ThermoPlastic");
 
-            Stock[(int)MATERIALTYPES.EPS_TP].Em = 3170000;
-            Stock[(int)MATERIALTYPES.EPS_TP].Density = 32;
-            Stock[(int)MATERIALTYPES.EPS_TP].Poisson = 0.30;
-            Stock[(int)MATERIALTYPES.EPS_TP].Gm = 240000;
-            Stock[(int)MATERIALTYPES.EPS_TP].Price = 110.0;
-            Stock[(int)MATERIALTYPES.EPS_TP].YieldStress = 7e7;
+            Stock[(int)MATERIALTYPES.EPS].Em = 3170000;
+            Stock[(int)MATERIALTYPES.EPS].Density = 32;
+            Stock[(int)MATERIALTYPES.EPS].Poisson = 0.30;
+            Stock[(int)MATERIALTYPES.EPS].Gm = 240000;
+            Stock[(int)MATERIALTYPES.EPS].Price = 110.0;
+            Stock[(int)MATERIALTYPES.EPS].YieldStress = 7e7;
 
 
-            Stock[(int)MATERIALTYPES.ALU] = new StatMaterial("Aluminum");
+            Stock[(int)MATERIALTYPES.ALUMINUM] = new StatMaterial("Aluminum");
 
-            Stock[(int)MATERIALTYPES.ALU].Em = 75.5e9;
-            Stock[(int)MATERIALTYPES.ALU].Density = 2800;
-            Stock[(int)MATERIALTYPES.ALU].Poisson = 0.33;
-            Stock[(int)MATERIALTYPES.ALU].Gm = 26e9;
-            Stock[(int)MATERIALTYPES.ALU].Price = 110.0;
-            Stock[(int)MATERIALTYPES.ALU].YieldStress = 2.76e11;
+            Stock[(int)MATERIALTYPES.ALUMINUM].Em = 75.5e9;
+            Stock[(int)MATERIALTYPES.ALUMINUM].Density = 2800;
+            Stock[(int)MATERIALTYPES.ALUMINUM].Poisson = 0.33;
+            Stock[(int)MATERIALTYPES.ALUMINUM].Gm = 26e9;
+            Stock[(int)MATERIALTYPES.ALUMINUM].Price = 110.0;
+            Stock[(int)MATERIALTYPES.ALUMINUM].YieldStress = 2.76e11;
 
             // Tags each entry with its slot index. This only holds if the enum values equal the
             // slots filled above.

@@ -916,7 +916,7 @@ namespace SyneRia
             int i, j, k;
             // Widens the box by half an element on each side, so voxel vertices fall on cube
             // centres and an extra ring of empty vertices closes the surface.
-            CVector errorc = CVector.Origin * elementSize*0.5;
+            CVector errorc = new CVector(1, 1, 1) * elementSize*0.5;
 
             IsoSurface.Build(Rx+1, Ry+1, Rz+1, Point0-errorc, Point1+ errorc);
             int counter = 0;
