@@ -1,0 +1,116 @@
+using System;
+using System.Collections.Generic;
+using CGeometrica;
+using SyneRia;
+using Xunit;
+
+namespace Monolith.Tests.SyneRia
+{
+    public class StatSolverTests
+    {
+        [Fact]
+        public void VoxelCantilever_DeflectsAndStressesAsBeamTheory()
+        {
+            // 32 x 1 x 4 unit cubes clamped at x = 0, tip load P downwards.
+            const double E = 1000.0, P = 1.0, L = 32, w = 1, h = 4;
+            var sys = new StatSystem3D();
+            sys.SetDimensions(0, 0, 0, L, w, h, 32);
+            foreach (var c in sys.Cubes.Values) { c.MatElasticModulus = E; c.MatPoissonRatio = 0.3; }
+            var tip = new List<StatNode3D>();
+            foreach (var n in sys.Nodes.Values)
+            {
+                if (n.p.x == 0) sys.FixNode(n, BOUNDARYCONDITIONS.TRANSLATIONS);
+                if (n.p.x == L) tip.Add(n);
+            }
+            foreach (var n in tip) sys.SetNodeLoad(n, new CVector(0, 0, -P / tip.Count));
+
+            Assert.Equal(0, sys.SolveSystem());
+
+            double I = w * h * h * h / 12.0;
+            double tipZ = 0;
+            foreach (var n in tip) tipZ += n.u.z / tip.Count;
+            double beam = P * L * L * L / (3 * E * I);
+            Assert.InRange(-tipZ / beam, 0.9, 1.1);
+            Assert.InRange(sys.MaxDeflection / beam, 0.9, 1.15);
+
+            // At mid-span the top cubes are stretched and the bottom ones compressed:
+            // sigma = M z / I with M = P L/2 and z = +-1.5 from the neutral axis.
+            double sigma = P * (L / 2) * 1.5 / I;
+            var top = sys.FindCube(new CVector(L / 2 + 0.5, 0.5, h - 0.5));
+            var bottom = sys.FindCube(new CVector(L / 2 + 0.5, 0.5, 0.5));
+            Assert.InRange(top.Stress.XX / sigma, 0.85, 1.15);
+            Assert.InRange(bottom.Stress.XX / sigma, -1.15, -0.85);
+            Assert.InRange(top.VonMisesStress / sigma, 0.85, 1.2);
+
+            // Principal stresses (largest first) follow the fibres: tension along x on top,
+            // compression on the bottom, and a stress line from mid-span runs along the beam.
+            Assert.Equal(top.Stress.XX, top.Stress.EigenVal1, 0.02 * sigma);
+            Assert.True(Math.Abs(top.Stress.EigenVec1.x) > 0.99);
+            Assert.Equal(bottom.Stress.XX, bottom.Stress.EigenVal3, 0.02 * sigma);
+            var line = sys.GetStressLine(new CVector(L / 2, 0.5, h - 0.5), 0, 0.5, 20);
+            Assert.True(line.Points.Last.Value.p.x - line.Points.First.Value.p.x > L / 2);
+        }
+
+        [Fact]
+        public void SimplySupportedBeam_MidSpanLoad_GivesTextbookDeflectionAndReactions()
+        {
+            const double P = 1000.0, L = 4.0;
+            var sys = new StatSystem();
+            sys.DeadLoadFactor = 0;
+            var steel = sys.AddMaterial(MATERIALTYPES.STEEL, "steel");
+            var cs = sys.AddSection(steel, "square");
+            cs.SqrSolid(0.1);
+            var n0 = sys.AddNode(0, 0, 0, BOUNDARYCONDITIONS.TRANSLATIONS | BOUNDARYCONDITIONS.RXX);
+            var nm = sys.AddNode(L / 2, 0, 0);
+            var n1 = sys.AddNode(L, 0, 0, BOUNDARYCONDITIONS.Y | BOUNDARYCONDITIONS.Z);
+            sys.AddBeam(n0, nm, cs);
+            sys.AddBeam(nm, n1, cs);
+            nm.AddLoad(0, 0, -P);
+
+            sys.SolveSystem();
+            sys.RecoverNodeReactions();
+
+            double expected = P * L * L * L / (48 * steel.Em * cs.Iyy);
+            Assert.Equal(-expected, nm.u.z, expected * 1e-6);
+            Assert.Equal(expected, sys.MaximumDisplacement, expected * 1e-6);
+            // The end slopes are equal and opposite, and each support carries half the load.
+            Assert.Equal(-n0.r.y, n1.r.y, Math.Abs(n0.r.y) * 1e-6);
+            Assert.Equal(P / 2, n0.ReactionForce.z, 1e-6);
+            Assert.Equal(P / 2, n1.ReactionForce.z, 1e-6);
+        }
+
+        [Fact]
+        public void PlateUnderTension_HasUniformStress()
+        {
+            // 8 x 4 plate, left edge held in x (one node also in y), right edge pulled by F.
+            const double F = 4000.0;
+            var sys = new StatSystem2D();
+            sys.SetDimensions(0, 0, 8, 4, 8);
+            var right = new List<StatNode2D>();
+            foreach (var n in sys.Nodes.Values)
+            {
+                if (n.p.x == 0) n.SupportType = BOUNDARYCONDITIONS.X;
+                if (n.p.x == 8) right.Add(n);
+            }
+            sys.GetNode(0, 0).SupportType = BOUNDARYCONDITIONS.X | BOUNDARYCONDITIONS.Y;
+            // Consistent nodal loads of a uniform traction: the two corners take half a share.
+            foreach (var n in right)
+                n.AddLoad((n.p.y == 0 || n.p.y == 4 ? 0.5 : 1.0) * F / 4, 0);
+
+            sys.SolveSystem(false);
+            sys.RecoverNodeStresses();
+
+            double sigma = F / (4 * sys.Thickness);
+            foreach (var q in sys.Quads.Values)
+            {
+                Assert.Equal(sigma, q.Stress.XX, sigma * 1e-6);
+                Assert.Equal(0, q.Stress.YY, sigma * 1e-6);
+                Assert.Equal(0, q.Stress.XY, sigma * 1e-6);
+            }
+            var s = new TensorSym();
+            Assert.NotNull(sys.InterpolateStresses(new CVector2(3.3, 1.7), ref s));
+            Assert.Equal(sigma, s.EigenVal(0), sigma * 1e-6);
+            Assert.Equal(sigma * 8 / sys.Material.Em, sys.GetNode(8, 2).u.x, sigma * 8 / sys.Material.Em * 1e-6);
+        }
+    }
+}
