@@ -23,6 +23,7 @@ namespace MonolithLib
 				// A fresh instance is made from the given prototype, so later changes to it do not
 				// reach this resampler; null leaves the current kernel in place.
 				kernel = value.Create<MLResampleKernel>();
+				KernelWidth = (int)Math.Floor(2 * kernel.Radius) + 1;
 				NotifyPropertyChanged("Kernel");
 			}
 		}
@@ -640,6 +641,7 @@ namespace MonolithLib
 			{
 				kernel = k;
 				CFileSerializableAttr.AutoDeSerialize((ICFileSerializable)kernel, kernelcg);
+				KernelWidth = (int)Math.Floor(2 * kernel.Radius) + 1;
 				NotifyPropertyChanged("Kernel");
 			}
 		}

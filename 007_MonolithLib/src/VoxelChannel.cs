@@ -4,6 +4,7 @@ using CSerializer;
 using CGeometrica;
 using RenderingGeneric;
 using System.Windows.Media.Media3D;
+using SyneRia;
 
 namespace MonolithLib
 {
@@ -834,15 +835,16 @@ namespace MonolithLib
             if (g == null || g.Length < Data.Length)
                 return;
 
-            // Tensors are written through a ref parameter and stored by assignment, so each
-            // element gets the values current at that iteration.
-            TensorSym3D t = new TensorSym3D();
+            // TensorSym3D is a class, so each voxel is given a tensor of its own before
+            // HessianAt fills it.
+            TensorSym3D t;
 
             int total = 0;
             for( int k=0; k < Rz ; k++)
                 for (int j = 0; j < Ry; j++)
                     for (int i = 0; i < Rx; i++)
                     {
+                        t = new TensorSym3D();
                         HessianAt(i, j, k, ref t );
 
                         g[total] = t;

@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using CSerializer;
 using CGeometrica;
+using SyneRia;
 
 namespace MonolithLib
 {

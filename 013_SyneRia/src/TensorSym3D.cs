@@ -47,7 +47,7 @@ namespace SyneRia
     /// Symmetric 3×3 tensor that keeps six components and computes its eigensystem lazily, caching
     /// the result.
     /// </summary>
-    public class TensorSym3D
+    public class TensorSym3D : IVectorField<TensorSym3D>
     {
         /// <summary>
         /// zx also stands for xz, and the other off-diagonal terms likewise, because the tensor is
@@ -85,6 +85,19 @@ namespace SyneRia
         public void Scale(double m) { xx *= m; yy *= m; zz *= m; xy *= m; yz *= m; zx *= m; Undefine(); }
 
         public void Zero() { xx = yy = zz = xy = yz = zx = 0; Undefine(); }
+
+        /// <summary>
+        /// Sets each component to the trilinear blend of the eight cell corners (x fastest, then y,
+        /// then z), so a tensor field can be sampled like a vector field.
+        /// </summary>
+        public void TrilinearInterpolation(TensorSym3D v000, TensorSym3D v100, TensorSym3D v010, TensorSym3D v110,
+            TensorSym3D v001, TensorSym3D v101, TensorSym3D v011, TensorSym3D v111, double fx, double fy, double fz)
+        {
+            double ox = 1 - fx, oy = 1 - fy, oz = 1 - fz;
+            Zero();
+            Add(v000, ox * oy * oz); Add(v100, fx * oy * oz); Add(v010, ox * fy * oz); Add(v110, fx * fy * oz);
+            Add(v001, ox * oy * fz); Add(v101, fx * oy * fz); Add(v011, ox * fy * fz); Add(v111, fx * fy * fz);
+        }
      
         /// <summary>
         /// Update the EigenSystem if it's undefined.

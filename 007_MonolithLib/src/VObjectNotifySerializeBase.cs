@@ -1,0 +1,46 @@
+using System;
+using System.ComponentModel;
+using CSerializer;
+
+namespace MonolithLib
+{
+    /// <summary>
+    /// Base of the program's data objects: raises PropertyChanged, takes part in file
+    /// serialization and can be disposed. Serialize and DeSerialize do nothing here; the tagged
+    /// members are handled by CFileSerializableAttr.AutoSerialize.
+    /// </summary>
+    public class VObjectNotifySerializeBase : INotifyPropertyChanged, ICFileSerializable, IDisposable
+    {
+        #region INotifyPropertyChanged
+        public event PropertyChangedEventHandler PropertyChanged;
+
+        protected void NotifyPropertyChanged(string propertyName)
+        {
+            if (PropertyChanged != null)
+                PropertyChanged(this, new PropertyChangedEventArgs(propertyName));
+        }
+        #endregion
+
+        #region ICFileSerializable
+        public virtual void Serialize(CRasterFileChunkGroup _parent)
+        {
+        }
+
+        public virtual void DeSerialize(CRasterFileChunkGroup _parent)
+        {
+        }
+        #endregion
+
+        #region IDisposable Members
+        public void Dispose()
+        {
+            Dispose(true);
+            GC.SuppressFinalize(this);
+        }
+
+        protected virtual void Dispose(bool disposing)
+        {
+        }
+        #endregion
+    }
+}
