@@ -1,5 +1,4 @@
 using CGeometrica;
-using CInterop;
 using RenderingGeneric;
 
 using WPFControlExtensions;

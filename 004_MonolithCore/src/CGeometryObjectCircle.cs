@@ -3,7 +3,6 @@ using System.Linq;
 using CGeometrica;
 using CSerializer;
 using RenderingGeneric;
-using TalvinoGenericEditor;
 using System.Windows;
 
 namespace MonolithCore

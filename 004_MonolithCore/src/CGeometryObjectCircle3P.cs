@@ -2,7 +2,6 @@ using System;
 using CSerializer;
 using CGeometrica;
 using RenderingGeneric;
-using TalvinoGenericEditor;
 using System.Windows;
 
 namespace MonolithCore

@@ -2,10 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.ComponentModel;
-using CDynamics;
 using CGeometrica;
-using SawapanSolvers;
-using SawapanStatics.FEM;
 using System.Numerics;
 using Rhino;
 using Rhino.Geometry;
@@ -14,7 +11,6 @@ using Rhino.FileIO;
 using Rhino.DocObjects;
 using Rhino.Input;
 using Rhino.Display;
-using CInterop;
 using System.Runtime.InteropServices;
 using RenderingGeneric;
 

@@ -1,7 +1,6 @@
 using System;
 using CSerializer;
 using CGeometrica;
-using TalvinoGenericEditor;
 using System.Windows;
 using RenderingGeneric;
 

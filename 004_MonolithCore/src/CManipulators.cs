@@ -2,6 +2,7 @@ using System;
 using System.ComponentModel;
 using CGeometrica;
 using RenderingGeneric;
+using SyneRia;
 using System.Windows;
 
 

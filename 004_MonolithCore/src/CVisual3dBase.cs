@@ -470,7 +470,7 @@ namespace MonolithCore
         public virtual void Drag(SelectableMouse3dEvent e, CDragInfo drag)
         {
             CVector newGlobal = new CVector();
-            e.Camera.MouseRay.Intersect(drag.dragPlane, out newGlobal);
+            e.Camera.MouseRay.Intersect(drag.dragPlane, ref newGlobal);
             // newGlobalPosition is set before the validator runs so the validator can read it.
             drag.newGlobalPosition = newGlobal - drag.mouseDifGlobal;
             // A validator that returns false leaves the handle where it was for this move. One

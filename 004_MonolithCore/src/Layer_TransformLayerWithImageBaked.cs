@@ -277,6 +277,25 @@ namespace MonolithCore
                 else
                     StartEditing();
             };
+            // Paint tools, brush and the values painted into each channel.
+            PaintTool.BuildUI(ui.ExpansionPanel);
+        }
+        public override void BuildContextMenu(ContextMenu _menu)
+        {
+            base.BuildContextMenu(_menu);
+            // Each channel filter of the tool bar can be run on this layer's own image through the
+            // filter dialog.
+            MenuItem filters = new MenuItem();
+            filters.Header = "Filter";
+            foreach (VoxelChannelFilter f in VoxelObject.GUIDPrototypes.Values.OfType<VoxelChannelFilter>().Where(p => p.AppearsInUI))
+            {
+                VoxelChannelFilter prototype = f;
+                MenuItem mi = new MenuItem();
+                mi.Header = prototype.TypeName;
+                mi.Click += (o, e) => { CFilterDialog.Show(this, prototype); };
+                filters.Items.Add(mi);
+            }
+            _menu.Items.Add(filters);
         }
         override public BitmapImage Icon
         {

@@ -10,7 +10,6 @@ using CSerializer;
 using CGeometrica;
 
 using RenderingGeneric;
-using RenderingGeneric.Shaders;
 
 using MonolithLib;
 

@@ -10,7 +10,6 @@ using CSerializer;
 using CGeometrica;
 
 using RenderingGeneric;
-using RenderingGeneric.Shaders;
 
 using MonolithLib;
 
@@ -181,7 +180,7 @@ namespace MonolithCore
 
             for (int i = 0; i < file3dm.Objects.Count; i++)
             {
-                var o = file3dm.Objects[i];
+                var o = file3dm.Objects.ElementAt(i);
                 if (o.Geometry != null)
                 {
                     if (o.Geometry is Rhino.Geometry.Curve)

@@ -157,7 +157,7 @@ namespace MonolithCore
                             double data_srcAtI = 0;
                             // A destination point outside the mesh volume makes the lookup fail,
                             // and that voxel keeps its existing value.
-                            if (srcChannel.GetDataAtPointTriL(_dst.GetPointAt(x, y, z), ref data_srcAtI))
+                            if (srcChannel.GetDataAtPointTriL(_dst.GetPointAt(x, y, z), out data_srcAtI))
                                 data_dst[i] = composite.Apply(data_srcAtI * fillValue, data_dst[i], data_mask[i]);
                             i++;
                         }
@@ -174,7 +174,7 @@ namespace MonolithCore
                         for (int x = 0; x < _dst.Rx; x++)
                         {
                             double data_srcAtI = 0;
-                            if(srcChannel.GetDataAtPointTriL(_dst.GetPointAt(x,y,z), ref data_srcAtI))
+                            if(srcChannel.GetDataAtPointTriL(_dst.GetPointAt(x,y,z), out data_srcAtI))
                                 data_dst[i] = composite.Apply(data_srcAtI*fillValue, data_dst[i]);
                             i++;
                         }

@@ -10,8 +10,6 @@ using Rhino.Runtime;
 using Rhino.DocObjects;
 using Rhino.Collections;
 using MonolithLib;
-using Talvino;
-using MonolithGenerative;
 using MonolithCore;
 namespace MonolithCore
 	{

@@ -420,6 +420,14 @@ namespace MonolithCore
         {
 
             this.TabStripPlacement = System.Windows.Controls.Dock.Top;
+            // Each tab's content is the selected filter (its DataContext) shown through a wrapper
+            // that builds the filter's controls with this tab control's UiBuilder.
+            FrameworkElementFactory wrapper = new FrameworkElementFactory(typeof(VoxelChannelFilterControlWrapper));
+            wrapper.SetBinding(VoxelChannelFilterControlWrapper.UiBuilderProperty, new System.Windows.Data.Binding("UiBuilder")
+            {
+                RelativeSource = new System.Windows.Data.RelativeSource(System.Windows.Data.RelativeSourceMode.FindAncestor, typeof(FilterTabControl), 1)
+            });
+            this.ContentTemplate = new DataTemplate() { VisualTree = wrapper };
         }
 
         protected override void OnSelectionChanged(System.Windows.Controls.SelectionChangedEventArgs e)

@@ -11,6 +11,7 @@ using MonolithLib;
 using CSerializer;
 using RenderingGeneric;
 using System.Collections.ObjectModel;
+using CFileSerializableAttrAttribute = CSerializer.CFileSerializableAttr;
 
 namespace MonolithCore {
     public class MLStatica : VObject3dBase {
@@ -105,7 +106,7 @@ namespace MonolithCore {
 
         ///////////////////Settings
         protected int maxResolution = 10; //Controls the resolution of the voxel points. resolution will be given between the bounding box of the downsized result image, by default it is 10: the greaterst axis has 10 divisions.
-        [CFileSerializableAttr]
+        [CFileSerializableAttrAttribute]
         protected int optimizationSteps = 3;
 
         protected int stressLinesSeeds = 200;
@@ -403,7 +404,7 @@ namespace MonolithCore {
                     double sl = 0;
                     // Solver coordinates are in meters, so the centre is scaled back to inches
                     // before sampling the input image.
-                    if (!shape.GetDataAtPointTriL(kv.Value.CentrePoint * meterToRhinoInches, ref sl) || sl < inputSolidThreshold) {
+                    if (!shape.GetDataAtPointTriL(kv.Value.CentrePoint * meterToRhinoInches, out sl) || sl < inputSolidThreshold) {
                         remCubes.Add(kv.Key);
                     }
                 }
@@ -414,7 +415,7 @@ namespace MonolithCore {
             if (!isDeserializinggetDensitiesFromResults) {
                 foreach (var kv in statSystem.Cubes) {
                     double dd = 0;
-                    if (inputDensity != null && inputDensity.GetDataAtPointTriL(kv.Value.CentrePoint * meterToRhinoInches, ref dd)) {
+                    if (inputDensity != null && inputDensity.GetDataAtPointTriL(kv.Value.CentrePoint * meterToRhinoInches, out dd)) {
                         kv.Value.Density = dd;
                         kv.Value.inputDensity = dd;
                     }
@@ -423,7 +424,7 @@ namespace MonolithCore {
                         kv.Value.inputDensity = 0;
                     }
                     double dm = 0;
-                    if (materialRatio != null && materialRatio.GetDataAtPointTriL(kv.Value.CentrePoint * meterToRhinoInches, ref dm)) {
+                    if (materialRatio != null && materialRatio.GetDataAtPointTriL(kv.Value.CentrePoint * meterToRhinoInches, out dm)) {
                         kv.Value.inputMaterialRatio = dm;
                     }
                     else
@@ -435,23 +436,23 @@ namespace MonolithCore {
                 var densImg = resultsImage.GetChannel(MLStatica.DENSITYCHANNEL);
                 foreach (var kv in statSystem.Cubes) {
                     double dd = 0;
-                    if (inputDensity != null && inputDensity.GetDataAtPointTriL(kv.Value.CentrePoint * meterToRhinoInches, ref dd)) {
+                    if (inputDensity != null && inputDensity.GetDataAtPointTriL(kv.Value.CentrePoint * meterToRhinoInches, out dd)) {
                         kv.Value.inputDensity = dd;
                     }
                     else {
                         kv.Value.inputDensity = 0;
                     }
 
-                    // This reuses dd from the input density sample; it is overwritten only when
-                    // the results image sample succeeds, otherwise the density is set to zero.
-                    if (densImg != null && densImg.GetDataAtPointTriL(kv.Value.CentrePoint * meterToRhinoInches, ref dd)) {
+                    // dd is reused for the results image sample; where that sample fails the
+                    // density is set to zero.
+                    if (densImg != null && densImg.GetDataAtPointTriL(kv.Value.CentrePoint * meterToRhinoInches, out dd)) {
                         kv.Value.Density = dd;
                     }
                     else {
                         kv.Value.Density = 0;
                     }
                     double dm = 0;
-                    if (materialRatio != null && materialRatio.GetDataAtPointTriL(kv.Value.CentrePoint * meterToRhinoInches, ref dm)) {
+                    if (materialRatio != null && materialRatio.GetDataAtPointTriL(kv.Value.CentrePoint * meterToRhinoInches, out dm)) {
                         kv.Value.inputMaterialRatio = dm;
                     }
                     else
@@ -1188,6 +1189,49 @@ namespace MonolithCore {
 
             rc.Viewport.DrawTextWithBorder("stress : " + Math.Round(MaxStressGPA, 2) + " GPa", maxStressPoint, rc.CurrentCamera);
             rc.Viewport.DrawTextWithBorder("deflection : " + Math.Round(MaxDeflectionMM, 2) + " mm", maxDeflectionPoint, rc.CurrentCamera);
+        }
+
+        /// <summary>
+        /// Solves the current model on a background worker; pending load, support, density and
+        /// material updates are applied first. Does nothing while a solve or an optimization runs.
+        /// The task's time estimate is the last solve's duration.
+        /// </summary>
+        public void AnalyzeCurrent() {
+            if (working)
+                return;
+            CheckUpdates();
+
+            Working = true;
+            AnalysisTask = new MLTask("Analysis", Math.Max(1.0, statSystem.AnalysisTimeInterval.TotalSeconds));
+            AnalysisTask.Start();
+
+            var worker = new BackgroundWorker();
+            worker.DoWork += AnalysisWorker_DoWork;
+            worker.RunWorkerCompleted += AnalysisWorker_RunWorkerCompleted;
+            worker.RunWorkerAsync();
+        }
+
+        /// <summary>
+        /// Runs steps optimization steps of the densities on a background worker, each a penalized
+        /// solve, then a final plain solve; like AnalyzeCurrent otherwise.
+        /// </summary>
+        public void OptimizeShape(int steps) {
+            if (working)
+                return;
+            CheckUpdates();
+
+            Working = true;
+            AnalysisTask = new MLTask("Optimization", Math.Max(1.0, statSystem.AnalysisTimeInterval.TotalSeconds * (steps + 1)));
+            AnalysisTask.Start();
+
+            var worker = new BackgroundWorker();
+            worker.DoWork += OptimizationWorker_DoWork;
+            worker.RunWorkerCompleted += OptimizationWorker_RunWorkerCompleted;
+            worker.RunWorkerAsync(steps);
+        }
+
+        private void OptimizationWorker_DoWork(object sender, DoWorkEventArgs e) {
+            statSystem.Optimization((int)e.Argument, useAllLoadCases);
         }
 
         private void AnalysisWorker_DoWork(object sender, DoWorkEventArgs e) {

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Xml.Serialization;
 
 using CSerializer;
@@ -189,7 +190,7 @@ namespace MonolithCore
             // ome meshes in rhino are not made of triangles, resulting artifacts
             for (int i = 0; i < m.Objects.Count; i++)
             {
-                File3dmObject o = m.Objects[i];
+                File3dmObject o = m.Objects.ElementAt(i);
                 // Only mesh objects are merged; other geometry is skipped.
                 if (o.Geometry == null || !(o.Geometry is Rhino.Geometry.Mesh)) continue;
                 mesh.Append(o.Geometry as Rhino.Geometry.Mesh);

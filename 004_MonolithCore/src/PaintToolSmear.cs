@@ -3,7 +3,6 @@ using System.Threading.Tasks;
 
 using MonolithLib;
 using CGeometrica;
-using SawapanSolvers;
 
 namespace MonolithCore
 {
@@ -68,7 +67,7 @@ namespace MonolithCore
                     {
                         double s = 0;
                         // If sampling fails the voxel keeps its value.
-                        if (ch.GetDataAtPointTriL(p+dvLocal, ref s))
+                        if (ch.GetDataAtPointTriL(p+dvLocal, out s))
                         {
                             d[n] = f.Apply(s, d[n], tw);
                         }

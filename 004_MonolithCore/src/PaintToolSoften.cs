@@ -1,6 +1,5 @@
 using MonolithLib;
 using CGeometrica;
-using SawapanSolvers;
 
 namespace MonolithCore
 {

@@ -3,7 +3,6 @@ using System.Threading.Tasks;
 
 using MonolithLib;
 using CGeometrica;
-using SawapanSolvers;
 
 using RenderingGeneric;
 
@@ -92,7 +91,7 @@ namespace MonolithCore
                             CVector pst = Layer.TCompleteMatrixInverse.TransformPoint(psd);
 
                             double cn = 0;
-                            if (ch.GetDataAtPointTriL(pst, ref cn))
+                            if (ch.GetDataAtPointTriL(pst, out cn))
                             {
                                 d[n] = f.Apply(cn, d[n], tw);
                             }

@@ -161,7 +161,7 @@ namespace MonolithCore {
             tbFunctionW.TextWrapping = TextWrapping.Wrap;
 
 
-            CUIStackPickable panelHorizontal = uiContext.PushHorizontalStackPanel(false);
+            StackPanel panelHorizontal = uiContext.PushHorizontalStackPanel(false);
             panelHorizontal.HorizontalAlignment = HorizontalAlignment.Right; 
             uiContext.PushPopButtonPanel("π", null, false);
             uiContext.AddTextBlock("formula parameters", "", "", null, BindingMode.TwoWay, null);

@@ -219,7 +219,7 @@ namespace MonolithCore
                                     double msk = 0;
                                     // A voxel is only written when both source and mask return a
                                     // sample; otherwise the destination keeps its old value.
-                                    if (s.GetDataAtPointTriLPeriodic(p, ref res) && _mask.GetDataAtPointTriLPeriodic(p, ref msk))
+                                    if (s.GetDataAtPointTriLPeriodic(p, out res) && _mask.GetDataAtPointTriLPeriodic(p, out msk))
                                     {
                                         d.Data[n] = f.Apply(res, d.Data[n], msk);
                                     }
@@ -235,7 +235,7 @@ namespace MonolithCore
                                         n / d.Rxy
                                         ));
                                         double res = 0;
-                                        if(s.GetDataAtPointTriLPeriodic(p,ref res))
+                                        if(s.GetDataAtPointTriLPeriodic(p,out res))
                                         {
                                             d.Data[n] = f.Apply(res,d.Data[n]);
                                         }
@@ -257,7 +257,7 @@ namespace MonolithCore
                                     double msk = 0;
                                     // Non-periodic sampling, so points mapping outside the source
                                     // leave the destination voxel unchanged.
-                                    if (s.GetDataAtPointTriL(p, ref res) && _mask.GetDataAtPointTriL(p, ref msk))
+                                    if (s.GetDataAtPointTriL(p, out res) && _mask.GetDataAtPointTriL(p, out msk))
                                     {
                                         d.Data[n] = f.Apply(res, d.Data[n], msk);
                                     }
@@ -273,7 +273,7 @@ namespace MonolithCore
                                     n / d.Rxy
                                     ));
                                     double res = 0;
-                                    if (s.GetDataAtPointTriL(p, ref res))
+                                    if (s.GetDataAtPointTriL(p, out res))
                                     {
                                         d.Data[n] = f.Apply(res, d.Data[n]);
                                     }

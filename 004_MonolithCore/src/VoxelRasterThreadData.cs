@@ -1,7 +1,6 @@
 using System;
 using MonolithLib;
 using System.ComponentModel;
-using Talvino;
 
 
 namespace MonolithCore

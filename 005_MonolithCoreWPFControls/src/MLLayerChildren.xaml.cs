@@ -39,6 +39,8 @@ namespace MonolithCoreWPFControls
 			WPFControlExtensions.PackageDroppedToListEventArgs ee = e as WPFControlExtensions.PackageDroppedToListEventArgs;
 			if (ee == null || ee.DroppedPackage == null || ee.DroppedPackage.Content == null)
 				return;
+			// Lists nest with the layers, so the drop stops at the innermost list.
+			e.Handled = true;
 
 			if (this.DataContext == null || this.DataContext is MLLayerUIBuilder == false)
 				return;

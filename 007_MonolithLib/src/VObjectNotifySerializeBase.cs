@@ -29,6 +29,16 @@ namespace MonolithLib
         public virtual void DeSerialize(CRasterFileChunkGroup _parent)
         {
         }
+
+        public void AutoSerialize(CRasterFileChunkGroup _group)
+        {
+            CFileSerializableAttr.AutoSerialize(this, _group);
+        }
+
+        public void AutoDeSerialize(CRasterFileChunkGroup _group)
+        {
+            CFileSerializableAttr.AutoDeSerialize(this, _group);
+        }
         #endregion
 
         #region IDisposable Members

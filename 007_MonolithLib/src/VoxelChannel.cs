@@ -127,7 +127,7 @@ namespace MonolithLib
             }
         }
 
-        public void NormalizeValues(bool _symmetric)
+        public void NormalizeValues(bool _symmetric = false)
         {
             if (_symmetric)
                 ReMapValues(true, 0.0, 1.0);
