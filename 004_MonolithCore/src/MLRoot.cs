@@ -575,8 +575,8 @@ namespace MonolithCore
 
         #region files
         /// <summary>
-        /// Writes the project: the print settings, the grid, and the layers, curves, meshes and
-        /// comments. The voxels are not written; they are composed again from the layers.
+        /// Writes the project: the print settings, the grid, the composed voxels, and the layers,
+        /// curves, meshes and comments.
         /// </summary>
         public void SaveFile(string _filename)
         {
@@ -601,6 +601,8 @@ namespace MonolithCore
 
         public override void Serialize(CRasterFileChunkGroup _parent)
         {
+            // The channels too, so that SaveVolFile writes the composed voxels.
+            base.Serialize(_parent);
             CFileSerializableAttr.AutoSerialize(layerMan, _parent.AddGroup("Layers"));
             CFileSerializableAttr.AutoSerialize(curves, _parent.AddGroup("Curves"));
             CFileSerializableAttr.AutoSerialize(meshes, _parent.AddGroup("Meshes"));
