@@ -222,14 +222,9 @@ namespace CGeometrica
         /// </summary>
         public void Cross(CVector v1, CVector v2)
         {
-            // Computed into locals first, so the call also works when this vector is one of the
-            // operands.
-            double cx = v1.y * v2.z - v1.z * v2.y;
-            double cy = v1.z * v2.x - v1.x * v2.z;
-            double cz = v1.x * v2.y - v1.y * v2.x;
-            x = cx;
-            y = cy;
-            z = cz;
+            x = v1.y * v2.z - v1.z * v2.y;
+            y = v1.z * v2.x - v1.x * v2.z;
+            z = v1.x * v2.y - v1.y * v2.x;
         }
 
         /// <summary>

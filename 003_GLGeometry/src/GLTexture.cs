@@ -98,7 +98,7 @@ namespace GLGeometry
 
         /// <summary>
         /// _data holds 4 bytes a pixel in the bitmap's order (B, G, R, A), bottom row first; data
-        /// of another length leaves the pixels as they are.
+        /// of another length leaves the bitmap cleared to transparent white.
         /// </summary>
         public void Build(int _w, int _h, byte[] _data)
         {

@@ -92,11 +92,6 @@ namespace MonolithCore
         public VoxelBrushBase CurrentBrush
         {
             get { return currentBrush; }
-            set
-            {
-                currentBrush = value;
-                NotifyPropertyChanged("CurrentBrush");
-            }
         }
 
         /// <summary>

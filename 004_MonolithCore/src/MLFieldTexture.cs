@@ -45,7 +45,6 @@ namespace MonolithCore
 
         protected MLRoot root;
         protected FIELDRENDERING renderingMode = FIELDRENDERING.SHAPE;
-        protected bool isSectionVisible = true;
 
         public MLFieldTexture(MLRoot _root)
             : base(_root)
@@ -63,19 +62,6 @@ namespace MonolithCore
                     return;
                 renderingMode = value;
                 NotifyPropertyChanged("RenderingMode");
-                RedrawNeeded();
-            }
-        }
-
-        public bool IsSectionVisible
-        {
-            get { return isSectionVisible; }
-            set
-            {
-                if (isSectionVisible == value)
-                    return;
-                isSectionVisible = value;
-                NotifyPropertyChanged("IsSectionVisible");
                 RedrawNeeded();
             }
         }
@@ -119,7 +105,7 @@ namespace MonolithCore
             RenderField(rc, null);
 
             ShaderProgram section = GetShader(VoxelShadersSection);
-            if (isSectionVisible && section != null)
+            if (section != null)
             {
                 UseShader(rc, section);
                 PrepareTorRender(rc, null);

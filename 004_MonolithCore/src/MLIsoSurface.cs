@@ -1,5 +1,4 @@
 using System;
-using System.ComponentModel;
 
 using CGeometrica;
 using RenderingGeneric;
@@ -13,14 +12,13 @@ namespace MonolithCore
     /// voxels or the iso values changed. The program supplies the shader once its rendering
     /// context is up.
     /// </summary>
-    public class MLIsoSurface : IRenderable, INotifyPropertyChanged
+    public class MLIsoSurface : IRenderable
     {
         public ShaderProgram Shader;
 
         protected MLRoot root;
         protected RenderingMesh mesh;
         protected bool needUpdate = true;
-        protected bool isVisible = false;
 
         public MLIsoSurface(MLRoot _root)
         {
@@ -45,21 +43,8 @@ namespace MonolithCore
             set
             {
                 needUpdate = value;
-                if (needUpdate && isVisible)
+                if (needUpdate)
                     root.ScheduleRedraw();
-            }
-        }
-
-        public bool IsVisible
-        {
-            get { return isVisible; }
-            set
-            {
-                if (isVisible == value)
-                    return;
-                isVisible = value;
-                NotifyPropertyChanged("IsVisible");
-                root.ScheduleRedraw();
             }
         }
 
@@ -84,7 +69,7 @@ namespace MonolithCore
 
         public void Render(RenderingContext rc)
         {
-            if (!isVisible || Shader == null)
+            if (Shader == null)
                 return;
 
             if (needUpdate || mesh == null)
@@ -97,13 +82,6 @@ namespace MonolithCore
             rc.CurrentShaderVariant.Commit();
             mesh.Render(rc);
             rc.UseShader(null);
-        }
-
-        public event PropertyChangedEventHandler PropertyChanged;
-        protected void NotifyPropertyChanged(String propertyName)
-        {
-            if (PropertyChanged != null)
-                PropertyChanged(this, new PropertyChangedEventArgs(propertyName));
         }
     }
 }

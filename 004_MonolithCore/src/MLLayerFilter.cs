@@ -70,13 +70,7 @@ namespace MonolithCore
                     filter.TParent = this;
                     filter.OnFilterUpdate += Filter_OnFilterUpdate;
                 }
-                NotifyPropertyChanged("Filter");
             }
-        }
-
-        public VoxelFilter Filter
-        {
-            get { return filter; }
         }
 
         void RemoveFilter()

@@ -1197,18 +1197,7 @@ namespace MonolithCore {
         /// The task's time estimate is the last solve's duration.
         /// </summary>
         public void AnalyzeCurrent() {
-            if (working)
-                return;
-            CheckUpdates();
-
-            Working = true;
-            AnalysisTask = new MLTask("Analysis", Math.Max(1.0, statSystem.AnalysisTimeInterval.TotalSeconds));
-            AnalysisTask.Start();
-
-            var worker = new BackgroundWorker();
-            worker.DoWork += AnalysisWorker_DoWork;
-            worker.RunWorkerCompleted += AnalysisWorker_RunWorkerCompleted;
-            worker.RunWorkerAsync();
+            StartWorker("Analysis", 1, AnalysisWorker_DoWork, AnalysisWorker_RunWorkerCompleted, null);
         }
 
         /// <summary>
@@ -1216,18 +1205,26 @@ namespace MonolithCore {
         /// solve, then a final plain solve; like AnalyzeCurrent otherwise.
         /// </summary>
         public void OptimizeShape(int steps) {
+            StartWorker("Optimization", steps + 1, OptimizationWorker_DoWork, OptimizationWorker_RunWorkerCompleted, steps);
+        }
+
+        /// <summary>
+        /// The start AnalyzeCurrent and OptimizeShape share; the task's estimate is _solves times
+        /// the last solve's duration.
+        /// </summary>
+        private void StartWorker(string _taskName, int _solves, DoWorkEventHandler _work, RunWorkerCompletedEventHandler _completed, object _argument) {
             if (working)
                 return;
             CheckUpdates();
 
             Working = true;
-            AnalysisTask = new MLTask("Optimization", Math.Max(1.0, statSystem.AnalysisTimeInterval.TotalSeconds * (steps + 1)));
+            AnalysisTask = new MLTask(_taskName, Math.Max(1.0, statSystem.AnalysisTimeInterval.TotalSeconds * _solves));
             AnalysisTask.Start();
 
             var worker = new BackgroundWorker();
-            worker.DoWork += OptimizationWorker_DoWork;
-            worker.RunWorkerCompleted += OptimizationWorker_RunWorkerCompleted;
-            worker.RunWorkerAsync(steps);
+            worker.DoWork += _work;
+            worker.RunWorkerCompleted += _completed;
+            worker.RunWorkerAsync(_argument);
         }
 
         private void OptimizationWorker_DoWork(object sender, DoWorkEventArgs e) {

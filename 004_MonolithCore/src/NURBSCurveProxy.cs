@@ -1,7 +1,6 @@
 using System;
 using System.Numerics;
 using CSerializer;
-using DocumentGeometryModel;
 
 
 

@@ -7,8 +7,9 @@ namespace MonolithLib
     /// <summary>
     /// Marching cubes over a scalar grid of rx × ry × rz values spanning P0 to P1 (x fastest, then
     /// y, then z, grid points on both bounds). A point is inside when its value is at least the iso
-    /// value. Triangles face toward higher values. Every vertex carries the value of the gradient
-    /// volume, when one is given, in its first texture coordinate (T(0).x), which
+    /// value. Triangles face toward higher values. Vertex normals are left at zero: the callers
+    /// compute them from the faces (CMesh.ComputeNormals). Every vertex carries the value of the
+    /// gradient volume, when one is given, in its first texture coordinate (T(0).x), which
     /// CMesh.SplitAtContour cuts by.
     /// </summary>
     public class CMarchingCubes
@@ -183,20 +184,6 @@ namespace MonolithLib
             return new CVector(p0.x + i * dp.x, p0.y + j * dp.y, p0.z + k * dp.z);
         }
 
-        /// <summary>
-        /// Central differences inside the grid, one-sided ones on its border.
-        /// </summary>
-        protected CVector GradientAt(double[] _vol, int i, int j, int k)
-        {
-            int im = i > 0 ? i - 1 : i, ip = i < rx - 1 ? i + 1 : i;
-            int jm = j > 0 ? j - 1 : j, jp = j < ry - 1 ? j + 1 : j;
-            int km = k > 0 ? k - 1 : k, kp = k < rz - 1 ? k + 1 : k;
-            return new CVector(
-                (_vol[Index(ip, j, k)] - _vol[Index(im, j, k)]) / ((ip - im) * dp.x),
-                (_vol[Index(i, jp, k)] - _vol[Index(i, jm, k)]) / ((jp - jm) * dp.y),
-                (_vol[Index(i, j, kp)] - _vol[Index(i, j, km)]) / ((kp - km) * dp.z));
-        }
-
         protected void Contour(double _iso, bool _shareVertices, CMesh _mesh, double[] _vol, double[] _gradientvol)
         {
             Dictionary<long, CVertex> shared = new Dictionary<long, CVertex>();
@@ -247,13 +234,11 @@ namespace MonolithLib
             int n0 = Index(i0, j0, k0), n1 = Index(i1, j1, k1);
             double t = (_iso - _vol[n0]) / (_vol[n1] - _vol[n0]);
             CVector p = PointAt(i0, j0, k0) * (1 - t) + PointAt(i1, j1, k1) * t;
-            CVector g = GradientAt(_vol, i0, j0, k0) * (1 - t) + GradientAt(_vol, i1, j1, k1) * t;
-            if (g.LengthSquared > 0) g.Normalize();
 
             if (_gradientvol != null)
-                vx = _mesh.AddVertex(p.x, p.y, p.z, g.x, g.y, g.z, _gradientvol[n0] * (1 - t) + _gradientvol[n1] * t, 0, 0);
+                vx = _mesh.AddVertex(p.x, p.y, p.z, 0, 0, 0, _gradientvol[n0] * (1 - t) + _gradientvol[n1] * t, 0, 0);
             else
-                vx = _mesh.AddVertex(p.x, p.y, p.z, g.x, g.y, g.z);
+                vx = _mesh.AddVertex(p.x, p.y, p.z, 0, 0, 0);
             if (_shareVertices) _shared[key] = vx;
             return vx;
         }
@@ -293,9 +278,7 @@ namespace MonolithLib
             // face outward.
             int[,] faces = { { 0, 0, 2, 1 }, { 0, 1, 1, 2 }, { 1, 0, 0, 2 }, { 1, 1, 2, 0 }, { 2, 0, 1, 0 }, { 2, 1, 0, 1 } };
             int[] g = new int[3];
-            int[] cidx = new int[4];
             double[] cv = new double[4];
-            double[] cg = new double[4];
             CapPoint[] sq = { new CapPoint(0, 0, 0), new CapPoint(1, 0, 0), new CapPoint(1, 1, 0), new CapPoint(0, 1, 0) };
             int[] du = { 0, 1, 1, 0 };
             int[] dw = { 0, 0, 1, 1 };
@@ -304,8 +287,6 @@ namespace MonolithLib
             {
                 int fa = faces[f, 0], A = faces[f, 2], B = faces[f, 3];
                 g[fa] = faces[f, 1] == 0 ? 0 : res[fa] - 1;
-                CVector normal = new CVector();
-                normal[fa] = faces[f, 1] == 0 ? -1 : 1;
 
                 for (int w = 0; w < res[B] - 1; w++)
                 {
@@ -315,10 +296,9 @@ namespace MonolithLib
                         {
                             g[A] = u + du[m];
                             g[B] = w + dw[m];
-                            cidx[m] = Index(g[0], g[1], g[2]);
-                            cv[m] = _vol[cidx[m]];
-                            cg[m] = _gradientvol != null ? _gradientvol[cidx[m]] : 0;
-                            sq[m].g = cg[m];
+                            int idx = Index(g[0], g[1], g[2]);
+                            cv[m] = _vol[idx];
+                            sq[m].g = _gradientvol != null ? _gradientvol[idx] : 0;
                         }
 
                         List<List<CapHalfPlane>> region1 = CellRegion(_iso1, cv, sq);
@@ -356,9 +336,9 @@ namespace MonolithLib
                                 p[A] += poly[n].s * dp[A];
                                 p[B] += poly[n].t * dp[B];
                                 if (_gradientvol != null)
-                                    pv[n] = _mesh.AddVertex(p.x, p.y, p.z, normal.x, normal.y, normal.z, poly[n].g, 0, 0);
+                                    pv[n] = _mesh.AddVertex(p.x, p.y, p.z, 0, 0, 0, poly[n].g, 0, 0);
                                 else
-                                    pv[n] = _mesh.AddVertex(p.x, p.y, p.z, normal.x, normal.y, normal.z);
+                                    pv[n] = _mesh.AddVertex(p.x, p.y, p.z, 0, 0, 0);
                             }
                             for (int n = 1; n + 1 < pv.Length; n++)
                                 _mesh.AddFace(pv[0], pv[n], pv[n + 1]);

@@ -39,12 +39,5 @@ namespace MonolithLib
     public struct Index3
     {
         public int i, j, k;
-
-        public Index3(int _i, int _j, int _k)
-        {
-            i = _i;
-            j = _j;
-            k = _k;
-        }
     }
 }

@@ -44,8 +44,7 @@ namespace MonolithLib
 			return (T)Activator.CreateInstance(this.GetType());
 		}
 
-		protected double radius = 1;
-		public virtual double Radius { get { return radius; } set { radius = value; } }
+		public virtual double Radius { get { return 1; } set { } }
 
 		public virtual string Name { get { return "Default"; } }
 		public virtual Guid GUID { get { return new Guid("{6C1B7E53-2A4D-4F0B-9E61-3D8F5A2C7B10}"); } }
@@ -80,21 +79,11 @@ namespace MonolithLib
 		#endregion
 	}
 
-	//Linear
+	//Linear: the base kernel's weights under a name of its own
 	public class MLResampleKernelLinear : MLResampleKernel
 	{
-		public override double Radius { get { return 1; } set { } }
-
 		public override string Name { get { return "Linear"; } }
 		public override Guid GUID { get { return new Guid("{0E4F9C21-7B3A-4D55-8C2E-61A9D04B3F72}"); } }
-
-		public override double Kernel(double x)
-		{
-			x = Math.Abs(x);
-			if (x < 1)
-				return 1 - x;
-			return 0;
-		}
 	}
 
 	//Cubic

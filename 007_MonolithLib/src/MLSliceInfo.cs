@@ -110,25 +110,22 @@ namespace MonolithLib
         /// </summary>
         protected void ApplyImage(ML1BPPDualMaterialHelper _h, Bitmap _b)
         {
-            byte[] px = ReadPixels(_b);
-            int i0 = (int)(x0 * slicePacker.DPIX);
-            int j0 = (int)(y0 * slicePacker.DPIY);
-            for (int j = 0; j < _b.Height && j0 + j < _h.Height; j++)
-            {
-                for (int i = 0; i < _b.Width && i0 + i < _h.Width; i++)
-                {
-                    int n = (j * _b.Width + i) * 4;
-                    if (px[n + 2] < 128) continue;
-                    if (px[n + 1] < 128) _h.SetPixel1(i0 + i, j0 + j);
-                    else _h.SetPixel2(i0 + i, j0 + j);
-                }
-            }
+            ApplyPixels(_h, _b, (px, n) => px[n + 2] < 128 ? 0 : px[n + 1] < 128 ? 1 : 2);
         }
 
         /// <summary>
         /// Draws one material's layer picture: every bright pixel places that material.
         /// </summary>
         protected void ApplyMaterial(ML1BPPDualMaterialHelper _h, Bitmap _b, int _material)
+        {
+            ApplyPixels(_h, _b, (px, n) => px[n] + px[n + 1] + px[n + 2] < 3 * 128 ? 0 : _material);
+        }
+
+        /// <summary>
+        /// Draws the picture at the job's place; _materialAt gives for the BGRA pixel at index n
+        /// the material it places, 1 or 2, or 0 for none.
+        /// </summary>
+        protected void ApplyPixels(ML1BPPDualMaterialHelper _h, Bitmap _b, Func<byte[], int, int> _materialAt)
         {
             byte[] px = ReadPixels(_b);
             int i0 = (int)(x0 * slicePacker.DPIX);
@@ -137,10 +134,9 @@ namespace MonolithLib
             {
                 for (int i = 0; i < _b.Width && i0 + i < _h.Width; i++)
                 {
-                    int n = (j * _b.Width + i) * 4;
-                    if (px[n] + px[n + 1] + px[n + 2] < 3 * 128) continue;
-                    if (_material == 1) _h.SetPixel1(i0 + i, j0 + j);
-                    else _h.SetPixel2(i0 + i, j0 + j);
+                    int material = _materialAt(px, (j * _b.Width + i) * 4);
+                    if (material == 1) _h.SetPixel1(i0 + i, j0 + j);
+                    else if (material == 2) _h.SetPixel2(i0 + i, j0 + j);
                 }
             }
         }
@@ -239,8 +235,6 @@ namespace MonolithLib
             }
             resolutionZ = fileNames.Count;
         }
-
-        public List<string> FileNames { get { return fileNames; } }
 
         public override void Apply(ML1BPPDualMaterialHelper _h, int _z)
         {

@@ -1,4 +1,3 @@
-using MonolithCore.Utilities;
 using System.Windows;
 using MonolithCore;
 

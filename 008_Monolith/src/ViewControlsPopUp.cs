@@ -7,7 +7,6 @@ using System.Windows.Media;
 
 
 using MonolithCore;
-using MonolithCore.Utilities;
 
 
 namespace Monolith 

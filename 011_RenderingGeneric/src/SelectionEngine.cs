@@ -17,7 +17,8 @@ namespace RenderingGeneric
         public SortedDictionary<int, SelectablePass> Selectables = new SortedDictionary<int, SelectablePass>();
 
         /// <summary>
-        /// Mouse position (z = depth 0..1) and 3D point of the last successful pick.
+        /// Mouse position of the last pick (z = depth 0..1 on a hit, else 0) and the 3D point of
+        /// the last hit.
         /// </summary>
         public CVector Mouse2D = new CVector();
         public CVector Mouse3D = new CVector();

@@ -145,7 +145,7 @@ namespace Daltevo
             return &c->entries[pos].value;
         }
 
-        // creates element (_i, _j) with value 0 and returns a pointer to its value
+        // creates element (_i, _j) with value 0 unless it exists, and returns a pointer to its value
         // null if the element lies outside the matrix
         // the pointer stays valid until the next element is created in the same column
         public static double* th(C_sparse_matrixsym* _m, uint _i, uint _j)
@@ -177,9 +177,7 @@ namespace Daltevo
         // sets element (_i, _j) to _d, creating it if needed
         public static void tk(C_sparse_matrixsym* _m, uint _i, uint _j, double _d)
         {
-            double* v = tg(_m, _i, _j);
-            if (v == null)
-                v = th(_m, _i, _j);
+            double* v = th(_m, _i, _j);
             if (v != null)
                 *v = _d;
         }

@@ -37,6 +37,9 @@ namespace Monolith.Tests.MonolithCore
                 rc = new GLRenderingContext(gl);
             }
             gl.MakeCurrent();
+            // The workers' completion comes back through the calling thread's context: a queue
+            // that Wait runs on this thread, as the program's UI loop would.
+            SynchronizationContext.SetSynchronizationContext(pump);
             RenderingContext.TheContext = rc;
             return rc;
         }
@@ -50,9 +53,20 @@ namespace Monolith.Tests.MonolithCore
             while (!h.WaitOne(10))
             {
                 if ((DateTime.Now - t0).TotalSeconds > 60) return false;
+                pump.RunQueued();
                 Application.DoEvents();
             }
             return true;
+        }
+
+        static readonly QueueContext pump = new QueueContext();
+
+        class QueueContext : SynchronizationContext
+        {
+            readonly System.Collections.Concurrent.ConcurrentQueue<Action> queue = new System.Collections.Concurrent.ConcurrentQueue<Action>();
+            public override void Post(SendOrPostCallback d, object state) { queue.Enqueue(() => d(state)); }
+            public override SynchronizationContext CreateCopy() { return this; }
+            public void RunQueued() { Action a; while (queue.TryDequeue(out a)) a(); }
         }
     }
 
