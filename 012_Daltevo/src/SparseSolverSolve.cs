@@ -74,18 +74,26 @@ namespace Daltevo
             }
 
             int n = NumberOfXs;
-            int nnz = m->colptr[n];
             int[] colptr = new int[n + 1];
-            int[] rowind = new int[nnz];
-            double[] values = new double[nnz];
-            for (int k = 0; k <= n; k++)
-                colptr[k] = m->colptr[k];
-            for (int p = 0; p < nnz; p++)
+            List<int> rowind = new List<int>(m->colptr[n] + 1);
+            List<double> values = new List<double>(m->colptr[n] + 1);
+            for (int k = 0; k < n; k++)
             {
-                rowind[p] = m->rowind[p];
-                values[p] = m->values[p];
+                colptr[k] = rowind.Count;
+                // an unknown with no entry (a slot with no stiffness) gets a unit diagonal, its solution is 0
+                if (m->colptr[k] == m->colptr[k + 1])
+                {
+                    rowind.Add(k);
+                    values.Add(1.0);
+                }
+                for (int p = m->colptr[k]; p < m->colptr[k + 1]; p++)
+                {
+                    rowind.Add(m->rowind[p]);
+                    values.Add(m->values[p]);
+                }
             }
-            CSparse.Double.SparseMatrix A = new CSparse.Double.SparseMatrix(n, n, values, rowind, colptr);
+            colptr[n] = rowind.Count;
+            CSparse.Double.SparseMatrix A = new CSparse.Double.SparseMatrix(n, n, values.ToArray(), rowind.ToArray(), colptr);
 
             SparseCholesky chol;
             try
@@ -99,6 +107,9 @@ namespace Daltevo
                 return -4;
             }
             chol.Solve(RightHandSide, Solution);
+            for (int k = 0; k < n; k++)
+                if (m->colptr[k] == m->colptr[k + 1])
+                    Solution[k] = 0.0;
             // memory of the factor in kB
             SolverMemoryUsage = (int)((long)chol.NonZerosCount * (sizeof(double) + sizeof(int)) / 1024);
             RunTime = watch.Elapsed.TotalSeconds;

@@ -52,6 +52,28 @@ namespace Monolith.Tests.SyneRia
         }
 
         [Fact]
+        public void VoxelShapeWithARemovedCube_SolvesDirectly()
+        {
+            // The solver spans the whole grid; the node orphaned by the removed corner cube has no stiffness.
+            var sys = new StatSystem3D();
+            sys.SetDimensions(0, 0, 0, 4, 4, 2, 4);
+            sys.RemoveCubes(new[] { sys.FindCube(new CVector(3.5, 3.5, 1.5)).id });
+            foreach (var c in sys.Cubes.Values) c.MatPoissonRatio = 0.3;
+            var tip = new List<StatNode3D>();
+            foreach (var n in sys.Nodes.Values)
+            {
+                if (n.p.x == 0) sys.FixNode(n, BOUNDARYCONDITIONS.TRANSLATIONS);
+                if (n.p.x == 4) tip.Add(n);
+            }
+            foreach (var n in tip) sys.SetNodeLoad(n, new CVector(0, 0, -1.0 / tip.Count));
+
+            Assert.Equal(0, sys.SolveSystem());
+            double tipZ = 0;
+            foreach (var n in tip) tipZ += n.u.z / tip.Count;
+            Assert.True(tipZ < 0);
+        }
+
+        [Fact]
         public void SimplySupportedBeam_MidSpanLoad_GivesTextbookDeflectionAndReactions()
         {
             const double P = 1000.0, L = 4.0;
