@@ -703,7 +703,7 @@ namespace MonolithCore
         /// </summary>
         public void WriteRhinoSlicesFile(string _filename, int _count)
         {
-            List<CMesh> slices = GetSliceMeshes(_count);
+            List<CMesh> slices = GetSliceMeshes(IsoValue1, IsoValue2, _count);
             Rhino.FileIO.File3dm f = new Rhino.FileIO.File3dm();
             for (int i = 0; i < slices.Count; i++)
             {
@@ -725,20 +725,12 @@ namespace MonolithCore
         /// </summary>
         public void WriteSTLSlicesFile(string _filename, int _count)
         {
-            List<CMesh> slices = GetSliceMeshes(_count);
+            List<CMesh> slices = GetSliceMeshes(IsoValue1, IsoValue2, _count);
             string dir = Path.GetDirectoryName(_filename);
             string name = Path.GetFileNameWithoutExtension(_filename);
             string ext = Path.GetExtension(_filename);
             for (int i = 0; i < slices.Count; i++)
                 slices[i].ExportSTL(Path.Combine(dir, name + "_" + i.ToString("00") + ext));
-        }
-
-        protected List<CMesh> GetSliceMeshes(int _count)
-        {
-            double[] levels = new double[_count];
-            for (int i = 0; i < _count; i++)
-                levels[i] = _count > 1 ? i / (double)(_count - 1) : 0.0;
-            return GetMultiSliceMeshes(IsoValue1, IsoValue2, levels, VoxelImageLayout.SHAPECHANNEL, VoxelImageLayout.MATERIALRATIOCHANNEL);
         }
 
         protected static Rhino.Geometry.Mesh ToRhinoMesh(CMesh _m)

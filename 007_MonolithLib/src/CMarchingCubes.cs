@@ -7,9 +7,10 @@ namespace MonolithLib
     /// <summary>
     /// Marching cubes over a scalar grid of rx × ry × rz values spanning P0 to P1 (x fastest, then
     /// y, then z, grid points on both bounds). A point is inside when its value is at least the iso
-    /// value. Triangles face toward higher values. Vertex normals are left at zero: the callers
-    /// compute them from the faces (CMesh.ComputeNormals). Every vertex carries the value of the
-    /// gradient volume, when one is given, in its first texture coordinate (T(0).x), which
+    /// value, or above it for the upper bound of a shell, whose solid ends at that value.
+    /// Triangles face toward higher values. Vertex normals are left at zero: the callers compute
+    /// them from the faces (CMesh.ComputeNormals). Every vertex carries the value of the gradient
+    /// volume, when one is given, in its first texture coordinate (T(0).x), which
     /// CMesh.SplitAtContour cuts by.
     /// </summary>
     public class CMarchingCubes
@@ -164,13 +165,14 @@ namespace MonolithLib
         /// Adds the iso surface of _vol at _iso to _mesh and returns the marcher, which knows the
         /// grid for CreateCaps. With _shareVertices the cells that meet at a grid edge share its
         /// vertex, so a surface that stays inside the grid is closed; otherwise every triangle gets
-        /// vertices of its own.
+        /// vertices of its own. _upperBound: the surface bounds a solid from above, values equal to
+        /// _iso are solid.
         /// </summary>
         public static CMarchingCubes MakeContourSurface(int _rx, int _ry, int _rz, CVector _p0, CVector _p1,
-            double _iso, bool _shareVertices, CMesh _mesh, double[] _vol, double[] _gradientvol)
+            double _iso, bool _shareVertices, CMesh _mesh, double[] _vol, double[] _gradientvol, bool _upperBound = false)
         {
             CMarchingCubes mc = new CMarchingCubes(_rx, _ry, _rz, _p0, _p1);
-            mc.Contour(_iso, _shareVertices, _mesh, _vol, _gradientvol);
+            mc.Contour(_iso, _shareVertices, _mesh, _vol, _gradientvol, _upperBound);
             return mc;
         }
 
@@ -184,7 +186,7 @@ namespace MonolithLib
             return new CVector(p0.x + i * dp.x, p0.y + j * dp.y, p0.z + k * dp.z);
         }
 
-        protected void Contour(double _iso, bool _shareVertices, CMesh _mesh, double[] _vol, double[] _gradientvol)
+        protected void Contour(double _iso, bool _shareVertices, CMesh _mesh, double[] _vol, double[] _gradientvol, bool _upperBound)
         {
             Dictionary<long, CVertex> shared = new Dictionary<long, CVertex>();
             double[] v = new double[8];
@@ -198,7 +200,7 @@ namespace MonolithLib
                         for (int n = 0; n < 8; n++)
                         {
                             v[n] = _vol[Index(i + (n & 1), j + ((n >> 1) & 1), k + ((n >> 2) & 1))];
-                            if (v[n] >= _iso) c |= 1 << n;
+                            if (_upperBound ? v[n] > _iso : v[n] >= _iso) c |= 1 << n;
                         }
                         int[] tris = Triangles[c];
                         for (int t = 0; t < tris.Length; t += 3)
@@ -303,7 +305,7 @@ namespace MonolithLib
 
                         List<List<CapHalfPlane>> region1 = CellRegion(_iso1, cv, sq);
                         if (region1.Count == 0) continue;
-                        List<List<CapHalfPlane>> region2 = CellRegion(_iso2, cv, sq);
+                        List<List<CapHalfPlane>> region2 = CellRegion(_iso2, cv, sq, true);
                         // Outside the region above _iso2 means outside each of its pieces.
                         List<CapHalfPlane> outside2 = new List<CapHalfPlane>();
                         bool full2 = false;
@@ -349,19 +351,19 @@ namespace MonolithLib
         }
 
         /// <summary>
-        /// The part of a face cell at or above _iso, as pieces each given by the half planes that
-        /// cut it from the cell: an empty list when no corner is inside, one piece without half
-        /// planes when all are. The corners are cut off and joined exactly as on the cell faces of
-        /// the surface, so the caps meet the surface's border.
+        /// The part of a face cell at or above _iso (above it with _upperBound), as pieces each
+        /// given by the half planes that cut it from the cell: an empty list when no corner is
+        /// inside, one piece without half planes when all are. The corners are cut off and joined
+        /// exactly as on the cell faces of the surface, so the caps meet the surface's border.
         /// </summary>
-        protected List<List<CapHalfPlane>> CellRegion(double _iso, double[] _v, CapPoint[] _sq)
+        protected List<List<CapHalfPlane>> CellRegion(double _iso, double[] _v, CapPoint[] _sq, bool _upperBound = false)
         {
             List<List<CapHalfPlane>> pieces = new List<List<CapHalfPlane>>();
             bool[] ins = new bool[4];
             int count = 0;
             for (int m = 0; m < 4; m++)
             {
-                ins[m] = _v[m] >= _iso;
+                ins[m] = _upperBound ? _v[m] > _iso : _v[m] >= _iso;
                 if (ins[m]) count++;
             }
             if (count == 0) return pieces;

@@ -709,7 +709,7 @@ namespace MonolithLib
             msh.FlipNormals();
             CMarchingCubes.MakeContourSurface(Rx, Ry, Rz,
                 P0, P1,
-                IsoValue2, true, msh, vol, gradientvol);
+                IsoValue2, true, msh, vol, gradientvol, true);
             mc.CreateCaps(IsoValue1, IsoValue2, msh, vol, gradientvol);
 
             msh.ComputeNormals();
@@ -791,6 +791,23 @@ namespace MonolithLib
             }
             return meshlist;
             
+        }
+
+        /// <summary>
+        /// The solid from _iso1 to _iso2 cut into the parts between _count material ratio levels
+        /// spread evenly from 0 to 1. GetMultiSliceMeshes keeps what lies below its last level and
+        /// below its iso2, so both are passed a little above: ratio 1 lands in the last part, and
+        /// shape values equal to _iso2 stay solid.
+        /// </summary>
+        public List<CMesh> GetSliceMeshes(double _iso1, double _iso2, int _count)
+        {
+            const double above = 1e-9;
+            double[] levels = new double[_count];
+            for (int i = 0; i < _count; i++)
+                levels[i] = _count > 1 ? i / (double)(_count - 1) : 0.0;
+            if (_count > 1)
+                levels[_count - 1] += above;
+            return GetMultiSliceMeshes(_iso1, _iso2 + above, levels, VoxelImageLayout.SHAPECHANNEL, VoxelImageLayout.MATERIALRATIOCHANNEL);
         }
 
         public void SaveSTLFile(string fname, double IsoValue1, double IsoValue2, string shapeChannel)

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using CGeometrica;
 using MonolithLib;
 using Xunit;
@@ -87,7 +88,7 @@ namespace Monolith.Tests.MonolithLib
         public void SliceMeshesCarryTheGradientChannelForSplitting()
         {
             // material ratio grows with x, so the iso mesh of the shape channel splits by it
-            VoxelImage vi = Field(17, p => 0.6 - p.Length);
+            VoxelImage vi = Field(16, p => 0.6 - p.Length);
             for (int n = 0; n < vi.Channels[1].RTotal; n++)
                 vi.Channels[1].Data[n] = (n % vi.Rx) / (vi.Rx - 1.0);
 
@@ -95,8 +96,29 @@ namespace Monolith.Tests.MonolithLib
             CMesh below = null, above = null;
             m.SplitAtContour(0.5, ref below, ref above);
             Assert.Equal(Area(m), Area(below) + Area(above), 6);
+            // the pieces keep the faces' winding, and each cut point is made once per side
+            Assert.Equal(Volume(m), Volume(below) + Volume(above), 6);
+            foreach (CMesh side in new[] { below, above })
+                Assert.Equal(side.V.Count, side.V.Select(v => v.P).Distinct().Count());
             foreach (CVertex v in below.V) Assert.True(v.P.x <= 1e-9);
             foreach (CVertex v in above.V) Assert.True(v.P.x >= -1e-9);
+        }
+
+        [Fact]
+        public void SolidBallAtTheUpperIsoValueIsMeshedWholeAndSlicedByMaterial()
+        {
+            // shape 1 in the ball: voxels equal to the upper iso value are solid
+            const double r = 0.6, ball = 4.0 / 3 * Math.PI * r * r * r;
+            VoxelImage vi = Field(33, p => p.Length < r ? 1 : 0);
+            Assert.InRange(Volume(vi.GetIsoMesh(0.5, 1.0, VoxelImageLayout.SHAPECHANNEL, "")), ball * 0.95, ball * 1.05);
+
+            // material ratio 0 for x < -1/16, 1 for x > 1/16: two slices of half the ball each
+            for (int n = 0; n < vi.Channels[1].RTotal; n++)
+                vi.Channels[1].Data[n] = Math.Max(0, Math.Min(1, 0.5 + 8 * vi.GetPointAt(n % vi.Rx, 0, 0).x));
+            List<CMesh> parts = vi.GetSliceMeshes(0.5, 1.0, 3);
+            Assert.Equal(2, parts.Count);
+            foreach (CMesh part in parts)
+                Assert.InRange(Volume(part), ball / 2 * 0.95, ball / 2 * 1.05);
         }
     }
 }
