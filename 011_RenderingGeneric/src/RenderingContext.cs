@@ -753,8 +753,9 @@ namespace RenderingGeneric
         }
 
         /// <summary>
-        /// Runs the active passes once each, in the order they were added; the viewport is the
-        /// target afterwards.
+        /// Runs the active passes once each, in the order they were added; then each target
+        /// bound by a pass that ran is unbound once (in GL, popping what its Bind pushed), and
+        /// the viewport is the target.
         /// </summary>
         public virtual void RunRenderingPasses()
         {
@@ -765,6 +766,8 @@ namespace RenderingGeneric
                 if (pass.IsActive && !pass.HasExecuted)
                     pass.Run();
             }
+            foreach (RenderingPass pass in passOrder)
+                if (pass.HasExecuted && pass.TargetFBO != null) pass.TargetFBO.UnBind();
             BindViewportFBO();
         }
 

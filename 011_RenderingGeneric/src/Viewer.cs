@@ -51,7 +51,7 @@ namespace RenderingGeneric
             Update();
         }
 
-        // Every setter rebuilds the matrices, so a changed camera is ready for the next draw.
+        // Every setter rebuilds the matrices through Update, which also asks for a redraw.
         public CVector Tpoint { get { return tpoint; } set { tpoint = value; Update(); } }
         public double AngleXY { get { return angleXY; } set { angleXY = value; Update(); } }
         public double AngleZ { get { return angleZ; } set { angleZ = value; Update(); } }
@@ -100,6 +100,9 @@ namespace RenderingGeneric
             p[14] = 2 * farPlane * nearPlane / (nearPlane - farPlane);
 
             PVMatrix.Product(ProjectionMatrix, ViewMatrix);
+            // Not while a pass runs: MLViewer's main pass re-aims its light every frame, which
+            // would otherwise ask for frames without end.
+            if (Context != null && Context.CurrentPass == null) Context.ScheduleRedraw();
         }
 
         /// <summary>

@@ -16,11 +16,12 @@ namespace Monolith.Tests.GLGeometry
     public class GLRenderingContextTests
     {
         /// <summary>
-        /// Shows a form holding a 32 by 32 GLControl and builds the context on it, as MonoForm does.
+        /// Shows a form holding a square GLControl, 32 by 32 unless given, and builds the context on
+        /// it, as MonoForm does.
         /// </summary>
-        static GLRenderingContext Open(Form f)
+        static GLRenderingContext Open(Form f, int size = 32)
         {
-            var gl = new GLControl(new GraphicsMode(32, 24)) { Width = 32, Height = 32 };
+            var gl = new GLControl(new GraphicsMode(32, 24)) { Width = size, Height = size };
             f.Controls.Add(gl);
             f.Show();
             Application.DoEvents();
@@ -59,6 +60,30 @@ namespace Monolith.Tests.GLGeometry
 
                 Assert.Equal(1f, z[0]);
                 Assert.Equal(new byte[] { 255, 0, 0, 255 }, p);
+            }
+        }
+
+        [Fact]
+        public void RunRenderingPasses_OffscreenPassFor40Frames_LeavesTheViewportBoundAndDrawable()
+        {
+            using (var f = new Form())
+            {
+                var rc = Open(f, 64);
+                rc.AddRenderingPass("offscreen").SetTarget(rc.CreateFBO(32, 32, false)).ClearColor(0, 0, 1, 1).Clear();
+                // Each Bind of the target pushes the viewport; 40 frames overflow GL's attribute
+                // stack unless every one is popped.
+                for (int i = 0; i < 40; i++)
+                {
+                    rc.ScheduleRedraw();
+                    Assert.True(rc.BeginRendering());
+                    rc.RunRenderingPasses();
+                    rc.EndRendering();
+                }
+
+                Assert.Equal(0, GL.GetInteger(GetPName.FramebufferBinding));
+                rc.SetClearColor(1, 0, 0, 1);
+                rc.Clear(true, true);
+                Assert.Equal(new byte[] { 255, 0, 0, 255 }, Pixel(63, 63));
             }
         }
 
