@@ -604,6 +604,7 @@ namespace MonolithCore
 			if (Parent != null)
 			{
 				int i = Parent.Children.IndexOf(this);
+				Parent.AddLayerAt(l, i + 1);
 				RequestRecompose();
 			}
 			return l;
