@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using CSerializer;
 
 namespace CGeometrica
 {
@@ -8,7 +9,7 @@ namespace CGeometrica
     /// Malla de triángulos: lista de vértices V y de caras F. Cada vértice guarda su índice en V
     /// (Id), que es el que usan los buffers de las mallas de render derivadas.
     /// </summary>
-    public class CMesh
+    public class CMesh : ICFileSerializable
     {
         public List<CVertex> V = new List<CVertex>();
         public List<CFace> F = new List<CFace>();
@@ -92,6 +93,43 @@ namespace CGeometrica
             int offset = V.Count;
             foreach (CVertex v in _m.V) AddVertexCopy(v);
             foreach (CFace f in _m.F) AddFace(V[offset + f.V[0].Id], V[offset + f.V[1].Id], V[offset + f.V[2].Id]);
+        }
+        #endregion
+
+        #region serialización
+        /// <summary>
+        /// guarda posición y normal de cada vértice (seis valores por vértice) y los índices de
+        /// los vértices de cada cara
+        /// </summary>
+        public void Serialize(CRasterFileChunkGroup _parent)
+        {
+            double[] v = new double[V.Count * 6];
+            for (int i = 0; i < V.Count; i++)
+            {
+                v[i * 6] = V[i].P.x; v[i * 6 + 1] = V[i].P.y; v[i * 6 + 2] = V[i].P.z;
+                v[i * 6 + 3] = V[i].N.x; v[i * 6 + 4] = V[i].N.y; v[i * 6 + 5] = V[i].N.z;
+            }
+            int[] f = new int[F.Count * 3];
+            for (int i = 0; i < F.Count; i++)
+                for (int j = 0; j < 3; j++)
+                    f[i * 3 + j] = F[i].V[j].Id;
+            _parent.AddToken("Vertices", v);
+            _parent.AddToken("Faces", f);
+        }
+
+        /// <summary>
+        /// sustituye vértices y caras por los guardados; sin datos guardados la malla queda como está
+        /// </summary>
+        public virtual void DeSerialize(CRasterFileChunkGroup _parent)
+        {
+            double[] v = _parent.GetDataByName("Vertices") as double[];
+            int[] f = _parent.GetDataByName("Faces") as int[];
+            if (v == null || f == null) return;
+            Clear();
+            for (int i = 0; i + 5 < v.Length; i += 6)
+                AddVertex(v[i], v[i + 1], v[i + 2], v[i + 3], v[i + 4], v[i + 5]);
+            for (int i = 0; i + 2 < f.Length; i += 3)
+                AddFace(f[i], f[i + 1], f[i + 2]);
         }
         #endregion
 

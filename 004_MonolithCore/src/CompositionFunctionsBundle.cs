@@ -25,21 +25,20 @@ namespace MonolithLib
 
         /// <summary>
         /// Channels of the layout that already have a function keep it, new channels get
-        /// _default, and channels the layout no longer has are dropped. A null layout empties the
-        /// bundle.
+        /// _default, and channels the layout no longer has are dropped. A null layout (a layer
+        /// attached under one that has none yet, as on loading) leaves the bundle as it is.
         /// </summary>
         public void ApplyImageLayout(VoxelImageLayout _layout, VoxelCompositionFunction _default)
         {
+            if (_layout == null)
+                return;
             Dictionary<string, VoxelCompositionFunction> nf = new Dictionary<string, VoxelCompositionFunction>();
-            if (_layout != null)
+            foreach (string c in _layout.Channels)
             {
-                foreach (string c in _layout.Channels)
-                {
-                    VoxelCompositionFunction f;
-                    if (!functions.TryGetValue(c, out f))
-                        f = _default;
-                    nf[c] = f;
-                }
+                VoxelCompositionFunction f;
+                if (!functions.TryGetValue(c, out f))
+                    f = _default;
+                nf[c] = f;
             }
 
             bool changed = nf.Count != functions.Count;

@@ -24,6 +24,7 @@ namespace MonolithCore
 
         binding.MaxReceivedMessageSize = 2147483647;
         binding.MaxBufferSize = int.MaxValue;
+        binding.ReaderQuotas = System.Xml.XmlDictionaryReaderQuotas.Max;
 
         Host.AddServiceEndpoint(typeof(IMonolithWCF), binding, "PipeGetData");
         Host.Open();

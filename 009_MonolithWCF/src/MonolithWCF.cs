@@ -98,10 +98,11 @@ namespace MonolithWCF
                 Console.WriteLine("creating factory");
 
                 NetNamedPipeBinding pipeBinding = new NetNamedPipeBinding();
-                // Voxel layers can be large, so both limits are raised to int.MaxValue; the
-                // default limits would reject big messages.
+                // Voxel layers can be large, so both limits are raised to int.MaxValue and the
+                // reader quotas to their largest; the defaults would reject big messages.
                 pipeBinding.MaxReceivedMessageSize = int.MaxValue;
                 pipeBinding.MaxBufferSize = int.MaxValue;
+                pipeBinding.ReaderQuotas = System.Xml.XmlDictionaryReaderQuotas.Max;
                 ChannelFactory<IMonolithWCF> pipeFactory = new ChannelFactory<IMonolithWCF>(pipeBinding,
                     new EndpointAddress("net.pipe://localhost/PipeGetData"));
                 pipeProxy = pipeFactory.CreateChannel();

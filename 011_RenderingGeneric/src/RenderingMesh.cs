@@ -1,5 +1,6 @@
 using System;
 using CGeometrica;
+using CSerializer;
 
 namespace RenderingGeneric
 {
@@ -14,6 +15,15 @@ namespace RenderingGeneric
         }
 
         public abstract bool NeedUpdate { get; set; }
+
+        /// <summary>
+        /// A loaded mesh goes to the renderer again on its next draw.
+        /// </summary>
+        public override void DeSerialize(CRasterFileChunkGroup _parent)
+        {
+            base.DeSerialize(_parent);
+            NeedUpdate = true;
+        }
 
         public abstract void Render(RenderingContext rc);
 

@@ -59,6 +59,9 @@ namespace Monolith.Tests.MonolithCore
             CFileSerializableAttr.AutoDeSerialize(r, g);
             Assert.IsType<VoxelCompositionFunctionDisabled>(r.GetFunction(VoxelImageLayout.SHAPECHANNEL));
             Assert.IsType<VoxelCompositionFunctionAdd>(r.GetFunction(VoxelImageLayout.MATERIALRATIOCHANNEL));
+            // a loaded layer attached under one with no layout yet keeps what it read
+            r.ApplyImageLayout(null, new VoxelCompositionFunctionCopy());
+            Assert.IsType<VoxelCompositionFunctionDisabled>(r.GetFunction(VoxelImageLayout.SHAPECHANNEL));
 
             // channels the layout no longer has are dropped
             b.ApplyImageLayout(VoxelImageLayout.MASK, new VoxelCompositionFunctionCopy());

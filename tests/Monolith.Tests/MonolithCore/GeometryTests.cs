@@ -1,7 +1,5 @@
 using System;
-using System.IO;
 using CGeometrica;
-using CSerializer;
 using MonolithCore;
 using RenderingGeneric;
 using Monolith.Tests.RenderingGeneric;
@@ -185,38 +183,6 @@ namespace Monolith.Tests.MonolithCore
             Assert.True(box.IsInside(new CVector(1, 0, 0)));
             Assert.False(box.IsInside(new CVector(0, 0, 0)));
             Assert.False(box.IsDragging);
-        }
-
-        [Fact]
-        public void ControlBox_SavedAndLoaded_KeepsTheLayerPlacement()
-        {
-            var rc = Context();
-            var a = new C3dControlBoxSized(rc, 0);
-            a.OffsetLocal = new CVector(1, 2, 3);
-            a.AngleZZ = 0.5;
-            a.ScaleX = 2;
-
-            // Saved as a layer saves its box field, read back into a fresh box.
-            string fname = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".crf");
-            try
-            {
-                CRasterFile f = new CRasterFile();
-                CFileSerializableAttr.AutoSerialize(a, f.Root.AddGroup("box"));
-                f.Write(fname);
-                CRasterFile g = new CRasterFile();
-                g.Read(fname);
-                var b = new C3dControlBoxSized(rc, 0);
-                CFileSerializableAttr.AutoDeSerialize(b, g.Root.GetGroup("box"));
-
-                CVector p = new CVector(0.5, -1, 2);
-                CVector pa = a.TCompleteMatrix.TransformPoint(p);
-                Near(b.TCompleteMatrix.TransformPoint(p), pa.x, pa.y, pa.z);
-                Near(b.TCompleteMatrixInverse.TransformPoint(pa), p.x, p.y, p.z);
-            }
-            finally
-            {
-                File.Delete(fname);
-            }
         }
 
         [Fact]

@@ -1,5 +1,8 @@
 using System;
+using System.IO;
+using System.Linq;
 using CGeometrica;
+using CSerializer;
 using MonolithCore;
 using Xunit;
 
@@ -86,6 +89,33 @@ namespace Monolith.Tests.MonolithCore
 
             // outside the curves' heights nothing is drawn
             Assert.Equal(0, curves.SliceAt(20, 1, 0, 0, 10, 10, 10, 10));
+        }
+
+        [Fact]
+        public void VoxelizedMesh_SavedAndLoaded_KeepsItsVerticesAndFaces()
+        {
+            TestContext.Get();
+            var a = new MLVoxelizedMesh();
+            a.Mesh.AddMesh(Box(1, 1, 1, 3, 3, 3));
+            string fname = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".crf");
+            try
+            {
+                CRasterFile f = new CRasterFile();
+                CFileSerializableAttr.AutoSerialize(a, f.Root.AddGroup("mesh"));
+                f.Write(fname);
+                CRasterFile g = new CRasterFile();
+                g.Read(fname);
+                var b = new MLVoxelizedMesh();
+                CFileSerializableAttr.AutoDeSerialize(b, g.Root.GetGroup("mesh"));
+
+                Assert.Equal(a.Mesh.V.Select(v => v.P), b.Mesh.V.Select(v => v.P));
+                Assert.Equal(a.Mesh.F.Select(t => Tuple.Create(t.V[0].Id, t.V[1].Id, t.V[2].Id)),
+                             b.Mesh.F.Select(t => Tuple.Create(t.V[0].Id, t.V[1].Id, t.V[2].Id)));
+            }
+            finally
+            {
+                File.Delete(fname);
+            }
         }
 
         [Fact]
