@@ -390,16 +390,6 @@ GLGeometry.Properties.Resources.blurY_fs);
         }
 
 
-        /// <summary>
-        /// Prints and clears every GL error raised since the last check.
-        /// </summary>
-        public override void CheckError(string _where)
-        {
-            for (ErrorCode e = GL.GetError(); e != ErrorCode.NoError; e = GL.GetError())
-                Console.WriteLine("GL error " + e + " at " + _where);
-        }
-
-
 
         public override void Clear(bool color, bool depth)
         {

@@ -11,8 +11,6 @@ namespace MonolithCore
     /// </summary>
     public class PatternBitmapBased : PatternVoxelBased
     {
-        protected BITMAPVOXELIZATIONMETHOD method = BITMAPVOXELIZATIONMETHOD.HEIGHTPIXELTHRESHOLD;
-
         public PatternBitmapBased()
         {
         }
@@ -20,7 +18,6 @@ namespace MonolithCore
         public PatternBitmapBased(string name, Bitmap _bitmap, BITMAPVOXELIZATIONMETHOD _method)
             : base(name)
         {
-            method = _method;
             FromBitmap(_bitmap);
         }
 
@@ -32,11 +29,6 @@ namespace MonolithCore
         public override string TypeName
         {
             get { return "Bitmap pattern"; }
-        }
-
-        public BITMAPVOXELIZATIONMETHOD Method
-        {
-            get { return method; }
         }
 
         /// <summary>

@@ -1,3 +1,5 @@
+// The ColorFilter effect that 005's tool buttons name (assembly WPFEffectExtensions), written for
+// this project with no pixel shader, as no HLSL compiler runs here: the icons draw unchanged.
 using System.Windows.Media.Effects;
 
 namespace WPFEffectExtensions

@@ -1,14 +1,13 @@
-// Stand-in for SharpDX.Toolkit.Diagnostics (not served by any registry): the log the effect
-// compiler stand-in writes its errors to. Only the members RenderingEngineDX reads are declared.
+// Stand-in for SharpDX.Toolkit.Diagnostics (not served by any registry): the log of an effect
+// compiler result. Only the members RenderingEngineDX reads are declared.
 using System.Collections.Generic;
 
 namespace SharpDX.Toolkit.Diagnostics
 {
     public class LogMessage
     {
-        internal LogMessage(string text)
+        private LogMessage()
         {
-            Text = text;
         }
 
         public string Text { get; private set; }
@@ -17,13 +16,5 @@ namespace SharpDX.Toolkit.Diagnostics
     public class Logger
     {
         public readonly List<LogMessage> Messages = new List<LogMessage>();
-
-        public bool HasErrors { get; private set; }
-
-        public void Error(string message)
-        {
-            HasErrors = true;
-            Messages.Add(new LogMessage(message));
-        }
     }
 }

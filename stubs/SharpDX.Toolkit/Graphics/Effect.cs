@@ -1,7 +1,8 @@
 // Stand-in for SharpDX.Toolkit.Graphics effects and the Toolkit's effect compiler (not served by
 // any registry). DirectX is a renderer and a device and is not rebuilt here: the HLSL compiler is a
-// Windows library, so Compile reports that in its log, and an effect lives on the device, so making
-// or using one throws NotSupportedException. Only the members RenderingEngineDX calls are declared.
+// Windows library and an effect lives on the device, so compiling, making or using one throws
+// NotSupportedException. Only the members RenderingEngineDX calls are declared.
+using System;
 using System.Collections.ObjectModel;
 using SharpDX.Toolkit.Diagnostics;
 
@@ -19,33 +20,23 @@ namespace SharpDX.Toolkit.Graphics
 
     public class EffectCompiler
     {
-        /// <summary>
-        /// Compiles an FX source; the result's log carries the errors.
-        /// </summary>
         public EffectCompilerResult Compile(string sourceCode, string filePath)
         {
-            var logger = new Logger();
-            logger.Error("SharpDX.Toolkit stand-in: no HLSL effect compiler here (DirectX needs Windows).");
-            return new EffectCompilerResult(null, logger);
+            throw new NotSupportedException("SharpDX.Toolkit stand-in: no HLSL effect compiler here (DirectX needs Windows).");
         }
     }
 
     public sealed class EffectCompilerResult
     {
-        internal EffectCompilerResult(EffectData effectData, Logger logger)
+        private EffectCompilerResult()
         {
-            EffectData = effectData;
-            Logger = logger;
         }
 
         public EffectData EffectData { get; private set; }
 
         public Logger Logger { get; private set; }
 
-        public bool HasErrors
-        {
-            get { return Logger.HasErrors; }
-        }
+        public bool HasErrors { get; private set; }
     }
 
     public class Effect : Component

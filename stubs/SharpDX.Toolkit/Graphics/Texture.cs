@@ -52,11 +52,6 @@ namespace SharpDX.Toolkit.Graphics
         {
             return from.format;
         }
-
-        public static implicit operator PixelFormat(Format from)
-        {
-            return new PixelFormat(from);
-        }
     }
 
     public abstract class Texture : Component
