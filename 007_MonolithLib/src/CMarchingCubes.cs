@@ -186,6 +186,15 @@ namespace MonolithLib
             return new CVector(p0.x + i * dp.x, p0.y + j * dp.y, p0.z + k * dp.z);
         }
 
+        /// <summary>
+        /// The one rule of the surfaces and their caps: at least _iso is inside, or above it for
+        /// an upper bound, whose solid keeps the values equal to _iso.
+        /// </summary>
+        static bool IsInside(double _v, double _iso, bool _upperBound)
+        {
+            return _upperBound ? _v > _iso : _v >= _iso;
+        }
+
         protected void Contour(double _iso, bool _shareVertices, CMesh _mesh, double[] _vol, double[] _gradientvol, bool _upperBound)
         {
             Dictionary<long, CVertex> shared = new Dictionary<long, CVertex>();
@@ -200,7 +209,7 @@ namespace MonolithLib
                         for (int n = 0; n < 8; n++)
                         {
                             v[n] = _vol[Index(i + (n & 1), j + ((n >> 1) & 1), k + ((n >> 2) & 1))];
-                            if (_upperBound ? v[n] > _iso : v[n] >= _iso) c |= 1 << n;
+                            if (IsInside(v[n], _iso, _upperBound)) c |= 1 << n;
                         }
                         int[] tris = Triangles[c];
                         for (int t = 0; t < tris.Length; t += 3)
@@ -363,7 +372,7 @@ namespace MonolithLib
             int count = 0;
             for (int m = 0; m < 4; m++)
             {
-                ins[m] = _upperBound ? _v[m] > _iso : _v[m] >= _iso;
+                ins[m] = IsInside(_v[m], _iso, _upperBound);
                 if (ins[m]) count++;
             }
             if (count == 0) return pieces;
