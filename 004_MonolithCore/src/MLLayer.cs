@@ -92,6 +92,8 @@ namespace MonolithCore
 			{
 				mLayout = value;
 				RebuildCompositionFs();
+				foreach (MLLayer l in Children)
+					l.Layout = value;
 			}
 		}
 
