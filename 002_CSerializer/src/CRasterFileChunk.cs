@@ -199,7 +199,7 @@ namespace CSerializer
             w.WriteAttributeString("Name", this.Name);
             // Only ToString() is written, so arrays come out as their type name. The XML output is
             // for viewing and is never read back.
-            w.WriteString(this.Data.ToString());
+            w.WriteString(this.Data == null ? "" : this.Data.ToString());
             w.WriteEndElement();
         }
 
