@@ -90,8 +90,8 @@ namespace CSerializer
                 CRasterFileChunkType crft = BYTELOOKUP[(int)type];
                 if (crft == null)
                     return null;
-                // Only ranks 1 to 3 are filled below. A higher rank comes back with default
-                // elements, and its element data is left unread in the stream.
+                // Ranks 1 to 3 are filled by their own loops below. A higher rank is filled by a
+                // general loop over all indices in the same order.
                 Array arr = Array.CreateInstance(crft.Type, lengths);
 
                 if (rank == 1)
@@ -136,6 +136,21 @@ namespace CSerializer
                             index[1]++;
                         }
                         index[0]++;
+                    }
+                }
+                else if (total > 0)
+                {
+                    while (true)
+                    {
+                        arr.SetValue(crft.ReadFunction(r), index);
+                        int d = rank - 1;
+                        while (d >= 0 && ++index[d] == lengths[d])
+                        {
+                            index[d] = 0;
+                            d--;
+                        }
+                        if (d < 0)
+                            break;
                     }
                 }
 
