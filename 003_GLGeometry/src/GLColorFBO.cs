@@ -83,7 +83,7 @@ namespace GLGeometry {
 
         /// <summary>
         /// Width and Height are set after Bind, so the viewport pushed there still uses the old
-        /// size; only the textures get the new one.
+        /// size; the textures and the depth renderbuffer get the new one.
         /// </summary>
         public override void SetSize(int w, int h) {
             Bind(false);
@@ -97,6 +97,9 @@ namespace GLGeometry {
                 else {
                     GL.TexImage2D(TextureTarget.Texture2D, 0, PixelInternalFormat.Rgba8, Width, Height, 0, PixelFormat.Rgba, PixelType.UnsignedByte, IntPtr.Zero);
                 }
+            }
+            if (RenderFBO != null) {
+                RenderFBO.SetSize(Width, Height);
             }
             UnBind();
         }
