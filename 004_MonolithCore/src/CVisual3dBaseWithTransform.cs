@@ -354,11 +354,12 @@ namespace MonolithCore
             set
             {
                 if (this.HasTransform == value) { return;}
-                // Toggling creates an identity-like new transform or discards it, but does not
-                // refresh the matrices or the children. The stored matrices keep their previous
-                // contents until TUpdateTranform runs.
+                // Toggling creates an identity-like new transform or discards it, then refreshes
+                // the matrices and the children. A root without a transform is placed by identity.
                 if (value) { this.mTTransform =new CRigidTransform(); }
-                else { this.mTTransform = null; }
+                else { this.mTTransform = null; this.mTCompleteMatrix.Identity(); this.mTCompleteMatrixInverse.Identity(); }
+                this.TUpdateTranform();
+                this.ScheduleRedraw();
             }
         }
 
@@ -370,8 +371,8 @@ namespace MonolithCore
             get
             {
                 // A node without its own transform passes the parent's matrix through. A root
-                // without one returns the stored matrix, which is only written by TUpdateTranform
-                // when HasTransform is true.
+                // without one returns the stored matrix, written by TUpdateTranform when
+                // HasTransform is true and reset to identity when the transform is dropped.
                 if (this.HasTransform) { return (this.mTCompleteMatrix); }
                 else if (this.TParent == null) { return (this.mTCompleteMatrix); }
                 else { return (this.TParent.TCompleteMatrix); }
