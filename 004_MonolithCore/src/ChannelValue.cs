@@ -6,7 +6,7 @@ namespace MonolithCore
     /// <summary>
     /// A named channel value with a grey preview colour for binding.
     /// </summary>
-    public class ChannelValue
+    public class ChannelValue : INotifyPropertyChanged
     {
         private string name = "";
         double v;
