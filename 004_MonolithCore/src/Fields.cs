@@ -275,7 +275,8 @@ namespace MonolithCore
         private double falloffDistance = 1.4;
         /// <summary>
         /// Field value at FalloffDistance beyond the surface. falloffExp = ln(minex / |strength|) /
-        /// FalloffDistance². For example, with strength 1 and distance 0.4, falloffExp is -6.908 /
+        /// FalloffDistance², with |strength| taken as 1 when it is at most minex so the field still
+        /// decays. For example, with strength 1 and distance 0.4, falloffExp is -6.908 /
         /// 0.16 ≈ -43.2. The value is then 0.001 at 0.4 and about 0.178 at 0.2.
         /// </summary>
         private const double minex = 0.001;
@@ -374,6 +375,7 @@ namespace MonolithCore
                 // With zero strength minex / 0 is infinite, and 0 * Exp(infinite) would be NaN. An
                 // exponent of 0 keeps the field at exactly 0.
                 if (strength == 0.0) falloffExp = 0.0;
+                else if (Math.Abs(strength) <= minex) falloffExp = Math.Log(minex) / (falloffDistance * falloffDistance);
                 else falloffExp = Math.Log(Math.Abs(minex / strength)) / (falloffDistance * falloffDistance);
                 NotifyPropertyChanged("Strength");
                 OnGeneratorChanged();
@@ -391,6 +393,7 @@ namespace MonolithCore
                 // Strength and FalloffDistance both recompute falloffExp, so the order in which
                 // they are set does not matter.
                 if (strength == 0.0) falloffExp = 0.0;
+                else if (Math.Abs(strength) <= minex) falloffExp = Math.Log(minex) / (falloffDistance * falloffDistance);
                 else falloffExp = Math.Log(Math.Abs(minex / strength)) / (falloffDistance * falloffDistance);
                 NotifyPropertyChanged("FalloffDistance");
                 OnGeneratorChanged();
