@@ -95,14 +95,17 @@ namespace MonolithCore
             }
         }
         /// <summary>
-        /// Cloned once and only cleared later, so a destination of a different size still gets the
-        /// first size.
+        /// Cloned once, then resized to the destination's size and bounds and cleared on every call.
         /// </summary>
         protected override VoxelImage GetSourceCompositingImage(VoxelImage _dst)
         {
             if (Temp == null)
             {
                 Temp = _dst.Clone();
+            }
+            else
+            {
+                Temp.SetDimensions(_dst.Rx, _dst.Ry, _dst.Rz, _dst.X0, _dst.Y0, _dst.Z0, _dst.X1, _dst.Y1, _dst.Z1);
             }
             Temp.Clear();
             return Temp;
