@@ -83,9 +83,11 @@ namespace MonolithCore
             CRasterFileChunkGroup maps = _parent.GetGroup("ChannelMap");
             for (int i = 0; i < maps.Children.Count; i++)
             {
-                // Pairs loaded here are not subscribed to ccp_PropertyChanged, unlike the ones
-                // built in DstLayout, so editing them does not trigger FilterUpdate.
-                channelMap.Add(new ChannelMapPair(maps.Children[i].GetData<string>(), maps.Children[i].Name, this));
+                // Pairs loaded here are subscribed to ccp_PropertyChanged, like the ones
+                // built in DstLayout, so editing them triggers FilterUpdate.
+                ChannelMapPair cmp = new ChannelMapPair(maps.Children[i].GetData<string>(), maps.Children[i].Name, this);
+                cmp.PropertyChanged += ccp_PropertyChanged;
+                channelMap.Add(cmp);
             }
         }
 
