@@ -226,9 +226,9 @@ namespace MonolithCore
             {
 
                 double weight = 3.0;
-                if (mFileNameXY == "") --weight;
-                if (mFileNameYZ == "") --weight;
-                if (mFileNameZX == "") --weight;
+                if (!mUseXY || mFileNameXY == "") --weight;
+                if (!mUseYZ || mFileNameYZ == "") --weight;
+                if (!mUseZX || mFileNameZX == "") --weight;
                 if (weight < 1.0) weight = 1.0;
                 weight = 1.0 / weight;
 
