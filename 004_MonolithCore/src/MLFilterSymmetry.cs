@@ -77,12 +77,12 @@ namespace MonolithCore
 							parIndices[6] = i * _dst.Rxy + (_dst.Ry - 1 - j) * _dst.Rx + (_dst.Rx - 1 - k);
 							parIndices[7] = (_dst.Rz - 1 - i) * _dst.Rxy + (_dst.Ry - 1 - j) * _dst.Rx + (_dst.Rx - 1 - k);
 
-							// Holds the sum of the eight source reads, not divided by eight, so it
-							// can reach 8 before the cap below.
+							// Holds the mean of the eight source reads.
 							double avgSrcValue = 0;
 
 							for(int l = 0; l < 8; l++)
 								avgSrcValue += srcData[parIndices[l]];
+							avgSrcValue /= 8;
 
 							// All eight destination voxels get the same composed value, which is
 							// what makes the result symmetric.
@@ -109,13 +109,14 @@ namespace MonolithCore
 
 							for(int l = 0; l < 8; l++)
 								avgSrcValue += srcData[parIndices[l]];
+							avgSrcValue /= 8;
 
 							for(int l = 0; l < 8; l++)
 								dstData[parIndices[l]] = compositionFunction.Apply(avgSrcValue, dstData[parIndices[l]]);			
 						}
 			}
 
-			// Clamps to [-1, 1] because the summed values can exceed that range.
+			// Clamps to [-1, 1] because the composed values can exceed that range.
 			_dst.CapValues(-1, 1);
 			_dst.VoxelsChanged();
 		}
