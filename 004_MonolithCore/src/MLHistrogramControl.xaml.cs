@@ -67,6 +67,9 @@ namespace MonolithCore
             if (hfilter == null)
                 return;
 
+            if (IsLoaded)
+                hfilter.Histogram.PropertyChanged += Histogram_PropertyChanged;
+
             UpdateThumbs();
         }
 
