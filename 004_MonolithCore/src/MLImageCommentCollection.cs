@@ -13,7 +13,7 @@ namespace MonolithCore
 {
     /// <summary>
     /// Holds the text notes of one MLRoot. Render skips hidden notes, but RenderOverlay always
-    /// forwards to every note; each note checks its own IsVisible.
+    /// forwards to every note; each note checks its own IsVisible and the collection's.
     /// </summary>
     public class MLImageCommentCollection : ICFileSerializable, RenderingGeneric.IRenderable, RenderingGeneric.IOverlayGraphic, INotifyPropertyChanged
     {
@@ -528,9 +528,9 @@ namespace MonolithCore
 
         protected void UpdateVisibilities()
         {
-            // A projected depth of zero or less hides the dot, as does IsVisible false. The
-            // DotVisibility setter then hides the text too.
-            if (positionZ <= 0.0 || IsVisible == false)
+            // A projected depth of zero or less hides the dot, as does IsVisible false on the note
+            // or its collection. The DotVisibility setter then hides the text too.
+            if (positionZ <= 0.0 || IsVisible == false || (collection != null && collection.IsVisible == false))
                 DotVisibility = System.Windows.Visibility.Collapsed;
             else
                 DotVisibility = System.Windows.Visibility.Visible;
