@@ -250,7 +250,10 @@ namespace MonolithCore
 
 
 							// interpolate
-							tm = Interpolations.CatmullRomInterpolate(m0, m1, m2, m3, d);
+							if (interpolation == IMAGEINTERPOLATION.LINEAR)
+								tm = m1 + (m2 - m1) * d;
+							else
+								tm = Interpolations.CatmullRomInterpolate(m0, m1, m2, m3, d);
 
 								// Without a mask channel every voxel is written at full weight 1.
 								mask = ((msk == null) ?
