@@ -82,7 +82,7 @@ namespace MonolithCore
             base.Serialize(_parent);
 
             // Without a prototype nothing beyond the base data is written. DeSerialize then
-            // expects the GUID token to be present.
+            // finds no GUID token and restores only the base data.
             if (this.FilterPrototype == null)
                 return;
 
@@ -102,7 +102,10 @@ namespace MonolithCore
             base.DeSerialize(_parent);
 
             // If the GUID is not a registered prototype, loading stops and no filters are created.
-            Guid guid = new Guid(_parent.GetDataByName<string>("FilterPrototypeGUID"));
+            string guidText = _parent.GetDataByName<string>("FilterPrototypeGUID");
+            if (string.IsNullOrEmpty(guidText))
+                return;
+            Guid guid = new Guid(guidText);
             if (!VoxelObject.GUIDPrototypes.ContainsKey(guid))
                 return;
             this.FilterPrototype = VoxelObject.GUIDPrototypes[guid] as VoxelChannelFilter;
