@@ -110,6 +110,7 @@ namespace MonolithCore
             if (lcase == null) return;
             lcase.TParent = null;
             loadCases.Remove(lcase);
+            if (currentLoadCase == lcase) CurrentLoadCase = null;
             statica.NeedLoadUpdate = true;
         }
 
