@@ -375,9 +375,9 @@ namespace MonolithCore
 				ba[i] = densitydata[i];
 			}
 
-			// Only ColorImage is flagged here, although ColorImage2 alpha is also written in the
-			// loop.
+			// Both images are flagged, since ColorImage2 alpha is also written in the loop.
 			statica.ColorImage.VoxelsChanged();
+			statica.ColorImage2.VoxelsChanged();
 		}
 	}
 
