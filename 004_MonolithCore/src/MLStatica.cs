@@ -1157,7 +1157,6 @@ namespace MonolithCore {
 
             fixedDensities.Render(rc);
             loadCases.Render(rc);
-            rc.PopModelMatrix();
             rc.DepthTest = true;
         }
 
@@ -1240,6 +1239,14 @@ namespace MonolithCore {
         /// made during the solve apply now, since the update methods return early while working.
         /// </summary>
         private void AnalysisWorker_RunWorkerCompleted(object sender, System.ComponentModel.RunWorkerCompletedEventArgs eventArgs) {
+            if (eventArgs.Error != null) {
+                Working = false;
+                AnalysisTask.End();
+                AnalysisTask.Name = "Analysis failed";
+                AnalysisTask.Destroy();
+                CheckUpdates();
+                return;
+            }
             UpdateResultsToImages();
             NeedAnalysis = false;
             Working = false;
@@ -1256,6 +1263,14 @@ namespace MonolithCore {
         /// images.
         /// </summary>
         private void OptimizationWorker_RunWorkerCompleted(object sender, System.ComponentModel.RunWorkerCompletedEventArgs eventArgs) {
+            if (eventArgs.Error != null) {
+                Working = false;
+                AnalysisTask.End();
+                AnalysisTask.Name = "Optimization failed";
+                AnalysisTask.Destroy();
+                CheckUpdates();
+                return;
+            }
             UpdateOutputDensities();
             UpdateResultsToImages();
             NeedAnalysis = false;
