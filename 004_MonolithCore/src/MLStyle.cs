@@ -8,6 +8,7 @@ using MonolithLib;
 using System.Windows;
 using System.Reflection;
 using System.IO;
+using System.Globalization;
 
 namespace MonolithCore
 {
@@ -138,9 +139,9 @@ namespace MonolithCore
 
         public override string WriteCtorParams()
         {
-            // Numbers are joined with the current culture's formatting, so a culture with a
-            // decimal comma would write source that does not parse as intended.
-            return Red + ", " + Green + ", " + Blue + ", " + Alpha;
+            // Numbers are written with invariant formatting so the source parses the same in
+            // every culture.
+            return string.Format(CultureInfo.InvariantCulture, "{0}, {1}, {2}, {3}", Red, Green, Blue, Alpha);
         }
 
         /// <summary>
@@ -302,7 +303,7 @@ namespace MonolithCore
 
         public override string WriteCtorParams()
         {
-            return Left + ", " + Top + ", " + Right + ", " + Bottom;
+            return string.Format(CultureInfo.InvariantCulture, "{0}, {1}, {2}, {3}", Left, Top, Right, Bottom);
         }
 
 
@@ -408,7 +409,7 @@ namespace MonolithCore
 
         public override string WriteCtorParams()
         {
-            return TopLeft + ", " + TopRight + ", " + BottomRight + ", " + BottomLeft;
+            return string.Format(CultureInfo.InvariantCulture, "{0}, {1}, {2}, {3}", TopLeft, TopRight, BottomRight, BottomLeft);
         }
 
         //CornerRadius or border-radius ... .
