@@ -42,6 +42,7 @@ namespace MonolithCore
           image.OnVoxelsChanged -= new VoxelImage.VoxelsChangedHandler(image_OnVoxelsChanged);
 
         image = value;
+        NeedUpdate = true;
 
         if (image != null)
           image.OnVoxelsChanged += new VoxelImage.VoxelsChangedHandler(image_OnVoxelsChanged);
