@@ -198,6 +198,7 @@ namespace MonolithCore
 
             // Faces are copied through A, B and C only, so quads must be split first.
             mesh.Faces.ConvertQuadsToTriangles();
+            if (mesh.Normals.Count != mesh.Vertices.Count) mesh.Normals.ComputeNormals();
 
             for (int i = 0; i < mesh.Vertices.Count; i++)
             {
