@@ -38,7 +38,12 @@ namespace MonolithCore
 
     public static void Stop()
     {
-      Host.Close();
+      if (Host == null)
+        return;
+      if (Host.State == CommunicationState.Opened)
+        Host.Close();
+      else
+        Host.Abort();
     }
 
     /// <summary>
