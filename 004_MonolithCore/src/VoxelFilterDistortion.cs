@@ -212,11 +212,11 @@ namespace MonolithCore
             else
             {
                 // Normalized coordinates run 0..1 inclusive across the grid, so the last voxel
-                // samples at exactly 1.0. A resolution of 1 divides by zero here, giving infinity,
-                // and then 0*inf gives NaN.
-                double ddu = 1.0 / (_dst.Rz - 1);
-                double ddv = 1.0 / (_dst.Ry - 1);
-                double ddw = 1.0 / (_dst.Rx - 1);
+                // samples at exactly 1.0. A resolution of 1 uses a step of 0, so that single voxel
+                // samples at 0.
+                double ddu = _dst.Rz > 1 ? 1.0 / (_dst.Rz - 1) : 0.0;
+                double ddv = _dst.Ry > 1 ? 1.0 / (_dst.Ry - 1) : 0.0;
+                double ddw = _dst.Rx > 1 ? 1.0 / (_dst.Rx - 1) : 0.0;
                 // Results go to a temp buffer first. When src and dst are the same channel, this
                 // keeps later samples from reading values that have already been distorted.
                 VoxelChannel _tempchannel = GetTempChannel(_dst);
@@ -381,7 +381,10 @@ namespace MonolithCore
         {
             // The matrices depend on the source center, so they must be rebuilt before every run,
             // ahead of base.Apply calling Distort.
-            UpdateMatrices(_src.Center);
+            if (_src != null)
+            {
+                UpdateMatrices(_src.Center);
+            }
             base.Apply(_src, _dst, _mask, _f);
         }
 
