@@ -231,7 +231,7 @@ namespace MonolithCore {
             double[] distortedData = distorted.Data;
 
             // u, v and w cover the fixed range -1 to 1 across the grid, whatever the world extent.
-            // A resolution of 1 on any axis divides by zero and gives an infinite step.
+            // A resolution of 1 on an axis gives a zero step, so that axis stays at its minimum.
             double min_U = -1;
             double min_V = -1;
             double min_W = -1;
@@ -241,9 +241,9 @@ namespace MonolithCore {
 
             // Example: with Rx = 5, du = 2 / 4 = 0.5, so u takes the values -1, -0.5, 0, 0.5 and
             // 1.
-            double du = (max_U - min_U) / (_dst.Rx - 1);
-            double dv = (max_V - min_V) / (_dst.Ry - 1);
-            double dw = (max_W - min_W) / (_dst.Rz - 1);
+            double du = _dst.Rx > 1 ? (max_U - min_U) / (_dst.Rx - 1) : 0;
+            double dv = _dst.Ry > 1 ? (max_V - min_V) / (_dst.Ry - 1) : 0;
+            double dw = _dst.Rz > 1 ? (max_W - min_W) / (_dst.Rz - 1) : 0;
 
             int id = 0;
             // Loop order is k, then j, then i, with i innermost, so id walks the buffer linearly
