@@ -326,10 +326,10 @@ namespace MonolithCore
             double w1 = uvwRange.W.T1;
 
             // Spacing that maps index 0 to T0 and index R-1 to T1. With R = 5 over [-1, 1], the
-            // step is 0.5, giving -1, -0.5, 0, 0.5, 1. A resolution of 1 divides by zero here.
-            double dU = (u1 - u0) / (_dst.Rx - 1);
-            double dV = (v1 - v0) / (_dst.Ry - 1);
-            double dW = (w1 - w0) / (_dst.Rz - 1);
+            // step is 0.5, giving -1, -0.5, 0, 0.5, 1. A resolution of 1 places its single voxel at T0.
+            double dU = (u1 - u0) / Math.Max(1, _dst.Rx - 1);
+            double dV = (v1 - v0) / Math.Max(1, _dst.Ry - 1);
+            double dW = (w1 - w0) / Math.Max(1, _dst.Rz - 1);
             
             int index = 0;
             // Runs x fastest, then y, then z, which must match the linear layout of the channel's
