@@ -124,7 +124,7 @@ namespace MonolithCore
             if (Redos.Count > MaxUndos)
                 Redos.RemoveAt(0);
 
-            mImage = Undos[Undos.Count - 1];
+            Image = Undos[Undos.Count - 1];
             Undos.RemoveAt(Undos.Count - 1);
             BoxUpdateAndRecompose();
         }
@@ -135,7 +135,7 @@ namespace MonolithCore
             Undos.Add(mImage);
             if (Undos.Count > MaxUndos)
                 Undos.RemoveAt(0);
-            mImage = Redos[Redos.Count - 1];
+            Image = Redos[Redos.Count - 1];
             Redos.RemoveAt(Redos.Count - 1);
             BoxUpdateAndRecompose();
         }

@@ -127,9 +127,15 @@ namespace MonolithCore
             }
             set
             {
-                // Replacing the image does not move the PropertyChanged subscription to the new
-                // image.
+                // Replacing the image moves the PropertyChanged subscription to the new image.
+                if (mImage != null)
+                    mImage.PropertyChanged -= mImage_PropertyChanged;
                 mImage = value;
+                if (mImage != null)
+                {
+                    mImage.PropertyChanged += mImage_PropertyChanged;
+                    SyncChannelEditingOptions();
+                }
                 NotifyPropertyChanged("Image");
             }
         }
