@@ -384,6 +384,7 @@ namespace MonolithCore
             resolutionX = rx;
             resolutionY = ry;
             resolutionZ = rz;
+            SetDimensions(P0, P1);
           
             values = newValues;
             // Handles depend on the new resolutions and values, so this runs after both are
