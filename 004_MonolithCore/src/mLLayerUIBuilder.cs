@@ -285,7 +285,7 @@ namespace MonolithCore
                         {
                             MLLayerUIBuilder newLUM = uiManager.GetUiBuilder(
                                 e.NewItems[0] as MLLayer);
-                            if (newLUM != null)
+                            if (newLUM != null && e.NewStartingIndex <= children.Count)
                                 children.Insert(e.NewStartingIndex, newLUM);
                         }
 
