@@ -133,11 +133,9 @@ namespace MonolithLib
 				GetSampleDelegate outerf = null;
 				if (periodicBC)
 				{
-					// Taps that fall outside src read outValue, so the border blends toward that
-					// constant.
+					// Taps that fall outside src wrap around to the opposite side of src.
 					if (outerf == null) outerf = (int _i, int _j, int _k) => 
-							(0 <= _i && _i < src.Rx && 0 <= _j && _j < src.Ry && 0 <= _k && _k < src.Rz)
-							? Sdata[_k * SrcRXY + _j * src.Rx + _i] : outValue;
+							Sdata[Wrap(_k, src.Rz) * SrcRXY + Wrap(_j, src.Ry) * src.Rx + Wrap(_i, src.Rx)];
 				}
 				else
 				{
@@ -268,10 +266,9 @@ namespace MonolithLib
 					double[] Mdata = _mask.Data;
 					if (periodicBC)
 					{
-						// Outside src the mask weight is 0, so outside samples add nothing to avg.
+						// Outside src the mask is read with wrapped indices, like the samples.
 						if (innerf == null) innerf = (int _i, int _j, int _k) =>
-								(0 <= _i && _i < src.Rx && 0 <= _j && _j < src.Ry && 0 <= _k && _k < src.Rz)
-								? Mdata[_k * SrcRXY + _j * src.Rx + _i] : 0;
+								Mdata[Wrap(_k, src.Rz) * SrcRXY + Wrap(_j, src.Ry) * src.Rx + Wrap(_i, src.Rx)];
 					}
 					else
 					{
@@ -410,8 +407,7 @@ namespace MonolithLib
 				if (periodicBC)
 				{
 					if(outerf == null) outerf = (int _i, int _j, int _k) =>
-							(0 <= _i && _i < SrcRX && 0 <= _j && _j < SrcRY && 0 <= _k && _k < SrcRZ)
-							? Src[_k * SrcRXY + _j * SrcRX + _i] : outValue;
+							Src[Wrap(_k, SrcRZ) * SrcRXY + Wrap(_j, SrcRY) * SrcRX + Wrap(_i, SrcRX)];
 				}
 				else
 				{
@@ -515,6 +511,17 @@ namespace MonolithLib
 		private delegate double GetSampleDelegate(int i, int j, int k);
 
 		/// <summary>
+		/// Wraps index i with a period of n - 1 cells, so the last plane repeats the first, as in
+		/// VoxelChannel.GetDataAtPointTriLPeriodic.
+		/// </summary>
+		private static int Wrap(int i, int n)
+		{
+			int period = Math.Max(n - 1, 1);
+			int w = i % period;
+			return w < 0 ? w + period : w;
+		}
+
+		/// <summary>
 		/// Samples one point p, given in voxel index units, with the same border rule as the volume
 		/// path.
 		/// </summary>
@@ -531,8 +538,7 @@ namespace MonolithLib
 				if (periodicBC)
 				{
 					if (outerf == null) outerf = (int _i, int _j, int _k) =>
-							(0 <= _i && _i < SrcRX && 0 <= _j && _j < SrcRY && 0 <= _k && _k < SrcRZ)
-							? Src[_k * SrcRXY + _j * SrcRX + _i] : outValue;
+							Src[Wrap(_k, SrcRZ) * SrcRXY + Wrap(_j, SrcRY) * SrcRX + Wrap(_i, SrcRX)];
 				}
 				else
 				{
