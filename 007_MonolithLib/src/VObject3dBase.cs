@@ -174,7 +174,7 @@ namespace MonolithLib
         private bool disposed = false;
 
         /// <summary>
-        /// Drops references to the transform, children and parent without detaching from the
+        /// Detaches from the parent, then drops references to the transform, children and
         /// parent. A second call still reaches base.Dispose.
         /// </summary>
         protected override void Dispose(bool disposing)
@@ -183,6 +183,8 @@ namespace MonolithLib
             {
                 if (disposing)
                 {
+                    if (this.mParent != null)
+                        this.mParent.TRemoveTNode(this);
                     this.mTTransform = null;
                     this.mNodes = null;
                     this.mParent = null;
