@@ -250,6 +250,7 @@ namespace   MonolithLib
             VoxelChannelBase<T> vd = Create();
 
             CopyTo(vd, copyChannelType );
+            vd.VoxelImageObject = _vb;
             return vd;
         }
 
@@ -258,7 +259,7 @@ namespace   MonolithLib
             VoxelChannelBase<T> vd = Create();
             CopyTo(vd,true);
             // Unlike Clone(VoxelImage, bool), this keeps the link to the same owning image. The
-            // _vb argument of the other overload is not used.
+            // other overload links the clone to its _vb argument instead.
             vd.VoxelImageObject = VoxelImageObject;
             return vd;
         }
@@ -317,9 +318,12 @@ namespace   MonolithLib
         {
             if (_dest.GetLength(0) != Rx || _dest.GetLength(1) != Ry || _dest.GetLength(2) != Rz)
                 return false;
-            // Array.Copy between a 1-D and a 3-D array of different rank throws at runtime. This
+            // Copied voxel by voxel, since the source is 1-D and the destination is 3-D. This
             // path only returns false when the sizes do not match.
-            Array.Copy(Data, _dest, Data.Length);
+            for (int k = 0; k < Rz; ++k)
+                for (int j = 0; j < Ry; ++j)
+                    for (int i = 0; i < Rx; ++i)
+                        _dest[i, j, k] = D(i, j, k);
             return true;
         }
 
@@ -388,9 +392,9 @@ namespace   MonolithLib
         // return channel value at int index, wrapped around the resolution
         public T DWrap(int i, int j, int k)
         {
-            // The wrap uses the % operator, which keeps the sign of its operand. It only folds
-            // indices that are at least 0; negative indices stay negative.
-            return Data[(k % mRz) * mRxy + (j % mRy) * mRx + (i % mRx)];
+            // The % operator keeps the sign of its operand, so the resolution is added and the
+            // remainder taken again to fold negative indices into range as well.
+            return Data[(((k % mRz) + mRz) % mRz) * mRxy + (((j % mRy) + mRy) % mRy) * mRx + (((i % mRx) + mRx) % mRx)];
         }
 
         // return channel value at int index without boundary check
@@ -488,12 +492,11 @@ namespace   MonolithLib
             vx.dj = (vx.y - Y0) / DDY;
             vx.dk = (vx.z - Z0) / DDZ;
 
-            // Casting to int truncates toward zero, so positions a little below the origin (di
-            // between -1 and 0) map to index 0 and pass the range check. The cast picks the lower
-            // voxel, not the nearest one.
-            vx.i = (int)(vx.di);
-            vx.j = (int)(vx.dj);
-            vx.k = (int)(vx.dk);
+            // Rounding to the nearest integer picks the nearest voxel; positions more than half a
+            // voxel below the origin map to a negative index and fail the range check.
+            vx.i = (int)Math.Floor(vx.di + 0.5);
+            vx.j = (int)Math.Floor(vx.dj + 0.5);
+            vx.k = (int)Math.Floor(vx.dk + 0.5);
 
             if (vx.i < 0 || vx.i >= Rx ||
                 vx.j < 0 || vx.j >= Ry ||
