@@ -104,8 +104,8 @@ namespace MonolithLib
             }
             mean /= channelData.Length;
 
-            hmin = -1;
-            hmax = 1;
+            hmin = min;
+            hmax = max;
             double hdelta = hmax - hmin;
             double stride = hdelta / bins;
             double strideInv = 0;
@@ -117,8 +117,8 @@ namespace MonolithLib
                 // With the range -1 to 1 and 4 bins, the stride is 0.5 and strideInv is 2, so 0.3
                 // gives (0.3+1)*2 = 2.6; the cast drops the fraction and the value lands in bin 2.
                 int index = (int)((channelData[i] - hmin) * strideInv);
-                // Values below -1 go to the first bin and values of 1 or more go to the last, so
-                // 1.0 itself counts in the top bin.
+                // Values below hmin go to the first bin and values of hmax or more go to the last, so
+                // hmax itself counts in the top bin.
                 if (index < 0) index = 0;
                 else if (index >= bins) index = bins-1;
                 // Each sample adds 1/N, so the bins together sum to about 1.
