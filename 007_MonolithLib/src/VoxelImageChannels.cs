@@ -554,11 +554,11 @@ namespace MonolithLib
             // spacing.
             if (VoxelImageObject == null)
                 return g;
-            // Inside the grid the difference spans two samples but is divided by a single spacing.
-            // With values 1 and 3 around the sample and DDX = 0.5, this gives 4.
-            g.x = g.x / DDX;
-            g.y = g.y / DDY;
-            g.z = g.z / DDZ;
+            // Inside the grid the difference spans two samples and is divided by twice the spacing.
+            // With values 1 and 3 around the sample and DDX = 0.5, this gives 2.
+            g.x = g.x / (((i > 0 && i < mRx - 1) ? 2 : 1) * DDX);
+            g.y = g.y / (((j > 0 && j < mRy - 1) ? 2 : 1) * DDY);
+            g.z = g.z / (((k > 0 && k < mRz - 1) ? 2 : 1) * DDZ);
             return g;
         }
 
@@ -586,9 +586,9 @@ namespace MonolithLib
         /// </summary>
         public Double GetDataAtNormalizedCoordinates(Double nx, Double ny, Double nz)
         {
-            Double x = nx * Rx;
-            Double y = ny * Ry;
-            Double z = nz * Rz;
+            Double x = nx * (Rx - 1);
+            Double y = ny * (Ry - 1);
+            Double z = nz * (Rz - 1);
 
             int ix = (int)x;
             int iy = (int)y;
@@ -947,9 +947,9 @@ namespace MonolithLib
         }
         public void GetDataAtNormalizedCoordinates(Double nx, Double ny, Double nz, ref T result)
         {
-            Double x = nx * Rx;
-            Double y = ny * Ry;
-            Double z = nz * Rz;
+            Double x = nx * (Rx - 1);
+            Double y = ny * (Ry - 1);
+            Double z = nz * (Rz - 1);
 
             int ix = (int)x;
             int iy = (int)y;
