@@ -70,7 +70,7 @@ namespace RenderingEngineDX
             DXWireCylinder.VertexCount = SubDiv*2;
 
             // solidcylinder
-            DXSolidCylinder.VertexCount = SubDiv * 2;
+            DXSolidCylinder.VertexCount = SubDiv * 2 + 2;
 
             double t, tr;
             double cc,ss;
@@ -121,9 +121,16 @@ namespace RenderingEngineDX
                 // solidcylinder
                 DXSolidCylinder.SetVertex(i, cc, ss, 0 , cc, ss, 0 , t, 0 );
                 DXSolidCylinder.SetVertex(SubDiv+i, cc, ss, 1, cc, ss, 0, t, 1);
-                // Side quads use the bottom pair and the matching top pair; the v coordinate is t,
-                // so there is no seam vertex and the last quad reuses the u of vertex 0.
-                DXSolidCylinder.AddQuad(i, (i + 1) % SubDiv, (i + 1) % SubDiv + SubDiv, i + SubDiv);
+                // Side quads use the bottom pair and the matching top pair; the u coordinate is t,
+                // and the last quad closes on a seam pair at index 2*SubDiv with u = 1.
+                if (i + 1 == SubDiv)
+                {
+                    DXSolidCylinder.SetVertex(SubDiv * 2, 1, 0, 0, 1, 0, 0, 1, 0);
+                    DXSolidCylinder.SetVertex(SubDiv * 2 + 1, 1, 0, 1, 1, 0, 0, 1, 1);
+                    DXSolidCylinder.AddQuad(i, SubDiv * 2, SubDiv * 2 + 1, i + SubDiv);
+                }
+                else
+                    DXSolidCylinder.AddQuad(i, (i + 1) % SubDiv, (i + 1) % SubDiv + SubDiv, i + SubDiv);
 
 
             }
