@@ -18,7 +18,9 @@ namespace RenderingEngineDX
 
         public DXTextureBase(RenderingContext rc, string _name, SamplerState _state = null)
             : base(rc, _name)
-        { }
+        {
+            if (_state != null) this.Sampler = _state;
+        }
 
         /// <summary>
         /// Null when the context is not a DXRenderingContext.
@@ -65,7 +67,7 @@ namespace RenderingEngineDX
             }
             else if (m == TEXTUREWRAPMODE.MIRROR)
             {
-                return (Context as DXRenderingContext).Device.SamplerStates.AnisotropicClamp;
+                return (Context as DXRenderingContext).Device.SamplerStates.AnisotropicMirror;
             }
             else if (m == TEXTUREWRAPMODE.REPEAT)
             {

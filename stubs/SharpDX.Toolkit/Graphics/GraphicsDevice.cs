@@ -204,6 +204,8 @@ namespace SharpDX.Toolkit.Graphics
         public SamplerState AnisotropicClamp { get; private set; }
 
         public SamplerState AnisotropicWrap { get; private set; }
+
+        public SamplerState AnisotropicMirror { get; private set; }
     }
 
     /// <summary>
