@@ -1043,10 +1043,10 @@ namespace SyneRia
                     double dy = CGeometrica.CVector.CrossProduct(fv0.Vertex.Xaxis, fv1.Vertex.Xaxis) * this.Faces[i].Normal;
 
                     // The signed angle between neighbouring vertex frames, measured about the face
-                    // normal, is divided by SmoothingModulo. Example: modulo 4 makes a 90° turn
-                    // count as 22.5°. That makes quarter-turn-equivalent directions agree.
+                    // normal, is multiplied by SmoothingModulo. Example: modulo 4 makes a 90° turn
+                    // count as 360°. That makes quarter-turn-equivalent directions agree.
                     double ang = Math.Atan2(dy, dx);
-                    ang = ang / this.SmoothingModulo;
+                    ang = ang * this.SmoothingModulo;
                     dx = Math.Cos(ang);
                     dy = Math.Sin(ang);
                     // cos² + sin² = 1, so L is 1 up to rounding.
@@ -1077,13 +1077,13 @@ namespace SyneRia
             for (int i = 0; i < this.Vertices.Count; i++)
             {
                 Kindex = 0;
-                // Each vertex's current K[0] angle, divided by the modulo in the same way, is the
+                // Each vertex's current K[0] angle, multiplied by the modulo in the same way, is the
                 // target that the data term pulls toward.
                 double dx = this.Vertices[i].D.K[Kindex] * this.Vertices[i].Xaxis;
                 double dy = this.Vertices[i].D.K[Kindex] * this.Vertices[i].Yaxis;
 
                 double ang = Math.Atan2(dy, dx);
-                ang = ang / this.SmoothingModulo;
+                ang = ang * this.SmoothingModulo;
                 dx = Math.Cos(ang);
                 dy = Math.Sin(ang);
                 double L = 1.0;
@@ -1121,8 +1121,8 @@ namespace SyneRia
             for (i0 = 0; i0 < Enumerable.Count(this.Vertices); i0++)
             {
                 double angle = Math.Atan2(LS.X[i0 * 2 + 1], LS.X[i0 * 2]);
-                // Multiplying by the modulo undoes the division applied when the system was built.
-                angle = angle * this.SmoothingModulo;
+                // Dividing by the modulo undoes the multiplication applied when the system was built.
+                angle = angle / this.SmoothingModulo;
                 this.Vertices[i0].D.K[0] = Math.Sin(angle) * this.Vertices[i0].Yaxis + Math.Cos(angle) * this.Vertices[i0].Xaxis;
                 this.Vertices[i0].D.K[0].Normalize();
                 // K[1] is rebuilt as Normal × K[0], which keeps the two directions orthogonal in
