@@ -558,7 +558,7 @@ namespace SyneRia
 
                 // The constant is 1.4π (252°). A turn beyond it is taken as a corner.
                 if (angle > 4.39822971502571)
-                    Corners.Add(i);
+                    Corners.Add(i.FaceNext);
 
             }
 
@@ -576,6 +576,7 @@ namespace SyneRia
         {
 
             s.Flag = true;
+            AddLast(s.S0);
 
             RHalfSegment rs = s.S0;
             // Extends forward from S0, then backward from S1. Flags stop reuse, so each segment
