@@ -183,6 +183,7 @@ namespace SyneRia
 		{
 			_s.O = Node0.DeflectedPoint(du);
 			_s.Ex = Node1.DeflectedPoint(du) - _s.O;
+			_s.Ex.Normalize();
 			_s.Ey.Cross(Csys.Ez, _s.Ex);
 			_s.Ey.Normalize();
 			_s.Ez.Cross(_s.Ex, _s.Ey);
@@ -495,7 +496,7 @@ namespace SyneRia
 			if(this.IsTruss)
 			{
 				EA = CrossSection.Material.Em * CrossSection.Area;
-				ra = EA / l0;
+				ra = EA / l0 * StiffnessMultiplier;
 				double px = Csys.Ex.Dot(Node0.u);
 				double qx = Csys.Ex.Dot(Node1.u);
 				f0.x = ra * px - ra * qx;
@@ -522,10 +523,10 @@ namespace SyneRia
 			li = 1.0/l0;
 			li2 = li*li;
 			li3 = li * li2;
-			ra = EA*li;							
-			rx = GJ*li;							
-			ry = 2.0*EIyy*li; ry2 = 6.0*EIyy*li2; ry3 = 12.0*EIyy*li3;
-			rz = 2.0*EIzz*li; rz2 = 6.0*EIzz*li2; rz3 = 12.0*EIzz*li3;
+			ra = EA*li*StiffnessMultiplier;							
+			rx = GJ*li*StiffnessMultiplier;							
+			ry = 2.0*EIyy*li*StiffnessMultiplier; ry2 = 6.0*EIyy*li2*StiffnessMultiplier; ry3 = 12.0*EIyy*li3*StiffnessMultiplier;
+			rz = 2.0*EIzz*li*StiffnessMultiplier; rz2 = 6.0*EIzz*li2*StiffnessMultiplier; rz3 = 12.0*EIzz*li3*StiffnessMultiplier;
 			p.x = Csys.Ex.Dot(Node0.u);
 			p.y = Csys.Ey.Dot(Node0.u);
 			p.z = Csys.Ez.Dot(Node0.u);
@@ -613,7 +614,7 @@ namespace SyneRia
 
 			//Interpolate Local Rotations
 			_res.AxisrotL.x = r.x + _res.t * (s.x - r.x);
-			fa = l0 * l0 * l0 * _res.t * ((3.0-2.0*_res.t)*_res.t-1.0)/(24.0*CrossSection.Material.Em*StiffnessMultiplier);
+			fa = l0 * l0 * l0 * _res.t * ((3.0-2.0*_res.t)*_res.t-1.0)/(12.0*CrossSection.Material.Em*StiffnessMultiplier);
 			_res.AxisrotL.y = fa * _res.QloadL.z/CrossSection.Iyy+
 				r.y - 2.0 * _res.t * (2.0 * r.y + s.y) + 
 				3.0 * _res.t*_res.t * (r.y+s.y)-
@@ -738,7 +739,7 @@ namespace SyneRia
 			_fq0 = _q;
 			_fq0.Scale(0.5 * l0);
 			_fq1 = _fq0;
-			_rq0.x = _q.y * Csys.Ey.y * Csys.Ez.z +
+			_rq0.x = _q.y * Csys.Ey.y * Csys.Ez.x +
 				_q.z * Csys.Ey.z*Csys.Ez.x -
 				_q.y * Csys.Ey.x *Csys.Ez.y -
 				_q.z * Csys.Ey.x * Csys.Ez.z;
