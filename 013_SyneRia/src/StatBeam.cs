@@ -563,7 +563,7 @@ namespace SyneRia
 			double normstress = f0.x / CrossSection.Area;
 			// The resultant bending moment is divided by Iyy alone, even when most of it acts
 			// about z.
-			double bendstress = this.mmm * CrossSection.cy / CrossSection.Iyy;
+			double bendstress = this.mmm * CrossSection.cz / CrossSection.Iyy;
 			// This keeps the larger of N/A + M*c/I and N/A - M*c/I. Because bendstress is never
 			// negative, the sum is taken whenever bending is present. For example, N/A = -10 and
 			// M*c/I = 4 give -6.

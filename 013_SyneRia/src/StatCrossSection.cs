@@ -289,9 +289,9 @@ namespace SyneRia
             Area = _dy * _dz - dyy * dzz;
             Iyy = (_dy * (_dz * _dz * _dz) - dyy * (dzz * dzz * dzz)) / 12.0;
             Izz = (_dz * (_dy * _dy * _dy) - dzz * (dyy * dyy * dyy)) / 12.0;
-            // This torsion formula uses only the outer dimensions, _dy and _dz. It does not depend
-            // on _th.
-            Jxx = (_dz * _dz * _dz / 3.0) * ((_dy - 0.630 * _dz) * (1.0 - _dz * _dz * _dz * _dz / (12.0 * (_dy * _dy * _dy * _dy))));
+            // This torsion formula treats the wall as a closed thin tube along the mid-line of the
+            // wall, so it uses both the outer dimensions and _th.
+            Jxx = 2.0 * _th * (_dy - _th) * (_dy - _th) * (_dz - _th) * (_dz - _th) / (_dy + _dz - 2.0 * _th);
             cy = _dy * 0.5; cz = _dz * 0.5;
             rr = cy;
             CrossSectionType = CROSSSECTIONS.RECTANGLE_HOLLOW;
@@ -336,10 +336,10 @@ namespace SyneRia
             Izz = (2*_flangt*_bshort*_bshort*_bshort -(_dlong - 2 * _flangt) * (_midplatet * _midplatet * _midplatet)) / 12.0;
             // Jxx uses the thin-walled sum of b·t³/3 over the two flanges and the web.
             Jxx = (2*_flangt*_flangt*_flangt*_bshort + (_dlong-2*_flangt) * _midplatet * _midplatet * _midplatet) / 3.0;
-            // cy follows the depth and cz the flange width. The outline below puts the width along
+            // cy follows the flange width and cz the depth. The outline below puts the width along
             // its first coordinate and the depth along its second.
-            cy = _dlong * 0.5; cz = _bshort * 0.5;
-            rr = cy;
+            cy = _bshort * 0.5; cz = _dlong * 0.5;
+            rr = cz;
             CrossSectionType = CROSSSECTIONS.I_BEAM;
             // The outline has twelve segments and runs anticlockwise from the bottom-left corner
             // of the lower flange. It goes along the flange edges, in to the web, up the web and
