@@ -651,8 +651,8 @@ namespace SyneRia
 
             // Combines the in-plane stress with the transverse shears tzx and tzy from the last
             // recovery.
-            return Math.Sqrt((_s.XX - _s.YY) * (_s.XX - _s.YY) + _s.YY * _s.YY +
-                      _s.XX * _s.XX + 6.0 * (_s.XY * _s.XY + tzx * tzx + tzy * tzy));
+            return Math.Sqrt(0.5 * ((_s.XX - _s.YY) * (_s.XX - _s.YY) + _s.YY * _s.YY +
+                      _s.XX * _s.XX + 6.0 * (_s.XY * _s.XY + tzx * tzx + tzy * tzy)));
         }
 
         public double GetVonMisesStress(double _hnorm)
