@@ -236,8 +236,8 @@ namespace SyneRia
 
         /// <summary>
         /// Dense copy of the global matrix with size (2N)^2. N=1000 nodes already needs 4,000,000
-        /// doubles. Entries are assigned rather than summed, so at a node shared by several quads
-        /// only the last quad's value survives.
+        /// doubles. Entries are summed, so a node shared by several quads collects every quad's
+        /// contribution.
         /// </summary>
         public double[] GetGlobalStiffnessMatrix()
         {
@@ -261,8 +261,8 @@ namespace SyneRia
                         int thisnd = b.nd[i / 2].id;
                         tj1 = thisnd * 2 + i % 2;
 
-                        V[tj1 * width + tj2] = K[j, i] * b.Density;
-                        V[tj2 * width + tj1] = K[j, i] * b.Density;
+                        V[tj1 * width + tj2] += K[j, i] * b.Density;
+                        if (i != j) V[tj2 * width + tj1] += K[j, i] * b.Density;
                     }
 
                 }
@@ -279,9 +279,9 @@ namespace SyneRia
                 _n.Value.DeadLoad.Zero();
 
             // Each quad's weight is split evenly over its 4 nodes. For example, a 2x2 element with
-            // thickness 1, specific weight 78.5 and factor 1 gives avgload = 4*78.5/8 = 39.25 at
+            // thickness 1, specific weight 78.5 and factor 1 gives avgload = 4*78.5/4 = 78.5 at
             // each corner.
-            double avgload = elementSize * elementSize * thickness * Material.SpecificWeight * DeadLoadFactor / 8.0;
+            double avgload = elementSize * elementSize * thickness * Material.SpecificWeight * DeadLoadFactor / 4.0;
             foreach (KeyValuePair<int, StatPlate2DSquare> _q in Quads)
                 for (i = 0; i < 4; i++)
                     _q.Value.nd[i].DeadLoad.y -= avgload * _q.Value.Density;
