@@ -82,6 +82,12 @@ namespace WinFormControlExtensions
             Invalidate();
         }
 
+        protected override void OnResize(EventArgs e)
+        {
+            base.OnResize(e);
+            NeedUpdate = true;
+        }
+
         private double[] rgba = { 0, 0, 0, 1 };
         private int current = -1;
         private SolidBrush ColorBrush = new SolidBrush(System.Drawing.Color.Black);
