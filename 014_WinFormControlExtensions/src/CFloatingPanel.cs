@@ -24,7 +24,7 @@ namespace WinFormControlExtensions
         }
         protected override void OnVisibleChanged(EventArgs e)
         {
-
+            base.OnVisibleChanged(e);
             Rearrange();
         }
       
@@ -129,6 +129,7 @@ namespace WinFormControlExtensions
         }
         protected override void OnResize(EventArgs e)
         {
+            base.OnResize(e);
             ResetRegion();
             Rearrange();
         }
