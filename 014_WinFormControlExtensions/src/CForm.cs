@@ -265,7 +265,7 @@ namespace WinFormControlExtensions
                    
                     // LParam holds screen coordinates packed as low word X and high word Y, which
                     // Point(int) splits apart.
-                    pos = FindForm().PointToClient(new Point((int)m.LParam));
+                    pos = FindForm().PointToClient(new Point(unchecked((int)m.LParam.ToInt64())));
 
                     
                     // The buttons lie inside NCRectangle, so they must be tested first; HTCLIENT
@@ -306,6 +306,7 @@ namespace WinFormControlExtensions
             e.Graphics.FillRectangle(new SolidBrush( BackColor), ClientRectangle);
             // The title is drawn top to bottom from (0,5), inside the side bar.
             e.Graphics.DrawString(Text, Font, new SolidBrush(Color.White), new Point(0, 5), new StringFormat(StringFormatFlags.DirectionVertical));
+            base.OnPaint(e);
         }
 
     }
