@@ -379,13 +379,16 @@ namespace WinFormControlExtensions
             if (!StartSet(_value))
                 return;
 
-            // An exact type match is written as is. Any other value, including null, goes through
+            // A value already of the property's type is written as is. Any other value, including null, goes through
             // Convert.ChangeType; for example an int 5 becomes 5.0 for a double property. If
             // conversion fails, the message is printed and the member keeps its old value, but
             // partners are still set and the owner is still notified.
-            if (_value != null && TargetPropertyInfo.PropertyType == _value.GetType())
+            if (_value != null && TargetPropertyInfo.PropertyType.IsInstanceOfType(_value))
                 {
-                TargetPropertyInfo.SetValue(Target, _value, null);
+                try
+                    { TargetPropertyInfo.SetValue(Target, _value, null); }
+                catch (Exception e)
+                    { Console.WriteLine(e.Message); }
                 }
             else
                 {
@@ -432,7 +435,7 @@ namespace WinFormControlExtensions
             if (!StartSet(_value))
                 return;
 
-            if (_value != null && TargetFieldInfo.FieldType == _value.GetType())
+            if (_value != null && TargetFieldInfo.FieldType.IsInstanceOfType(_value))
                 {
                 TargetFieldInfo.SetValue(Target, _value);
                 }
@@ -510,10 +513,13 @@ namespace WinFormControlExtensions
 
             if (P0 != null)
                 {
-                if (_value != null && P0.ParameterType == _value.GetType())
+                if (_value != null && P0.ParameterType.IsInstanceOfType(_value))
                     {
                     PArray[0] = _value;
-                    TargetMethodInfo.Invoke(Target, PArray);
+                    try
+                        { TargetMethodInfo.Invoke(Target, PArray); }
+                    catch (Exception e)
+                        { Console.WriteLine(e.Message); }
                     }
                 else
                     {
