@@ -66,9 +66,9 @@ namespace WinFormControlExtensions
             if (scrollBarV == null)
                 {
                 scrollBarV = new CSideScrollBar();
-                // The bar is placed on this control's parent rather than inside it, and Left and
-                // Top are set in this control's coordinates.
-                scrollBarV.Parent = Parent;
+                // The bar is placed inside this control, so Left and Top are set in this
+                // control's coordinates.
+                scrollBarV.Parent = this;
                 scrollBarV.Scrolled += scrollBarV_Scrolled;
                 scrollBarV.BackColor = BackColor;
                 scrollBarV.ForeColor = Color.White;
@@ -116,6 +116,7 @@ namespace WinFormControlExtensions
                     if (!ScrollV)
                         ScrollV = true;
                     TheScroll.Width = Width - 10;
+                    scrollBarV.Left = Width - 10;
                     scrollBarV.Height = Height;
                     scrollBarV.ContainerHeight = Height;
                     scrollBarV.ContentHeight = TheScroll.Height;
