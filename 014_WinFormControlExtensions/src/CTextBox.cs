@@ -239,8 +239,8 @@ namespace WinFormControlExtensions
 
         public void RemoveNewLineChars()
         {
-            // The result is lower-cased, so any text set here loses its capitals.
-            String tOLower = Text.ToLower();
+            // Only line breaks and tabs are removed; other characters, including capitals, are kept.
+            String tOLower = Text;
             String tResult = "";
             for (int i = 0; i < tOLower.Length; i++)
 			{
