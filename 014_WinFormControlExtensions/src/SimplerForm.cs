@@ -110,6 +110,7 @@ namespace WinFormControlExtensions
         }
         protected override void OnShown(EventArgs e)
         {
+            base.OnShown(e);
             PerformLayout();
         }
         protected override void WndProc(ref Message m)
@@ -122,7 +123,7 @@ namespace WinFormControlExtensions
                 // The low 16 bits of LParam are the screen X and the high 16 bits the screen Y.
                 // Converting to client coordinates lets the zones below be measured from the
                 // window's own edges.
-                Point p = FindForm().PointToClient(new Point(m.LParam.ToInt32()));
+                Point p = FindForm().PointToClient(new Point(unchecked((int)m.LParam.ToInt64())));
                 int x = p.X, y = p.Y;
                 // Zones are tested in order, and the first match wins. The top and bottom bands
                 // are NCBorder tall, but their corner zones reach NCBar wide. With the defaults, a
@@ -163,7 +164,7 @@ namespace WinFormControlExtensions
         {
             // Draws the title vertically in the bar, starting five pixels down.
             e.Graphics.DrawString(Text, Font, new SolidBrush(ForeColor), new Point(0, 5), new StringFormat(StringFormatFlags.DirectionVertical));
-		
+            base.OnPaint(e);
         }
 
     }
