@@ -52,7 +52,7 @@ namespace WPFControlExtensions
             IEnumerable<Window> all = Application.Current.Windows.OfType<Window>()
                 .Where(wi => (wi.IsVisible == true) && (wi.IsHitTestVisible == true) && (PresentationSource.FromVisual(wi) != null));
             
-            var wbrt = SortWindowsTopToBottom(all).Where(win=>new Rect(win.Left,win.Top,win.Width,win.Height).Contains(screenPointDPI));
+            var wbrt = SortWindowsTopToBottom(all).Where(win=>new Rect(win.Left,win.Top,win.ActualWidth,win.ActualHeight).Contains(screenPointDPI));
 
             return wbrt.FirstOrDefault();
         }
