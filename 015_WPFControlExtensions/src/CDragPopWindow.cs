@@ -189,6 +189,7 @@ namespace WPFControlExtensions
 
         public void UpdateGraphic()
         {
+            InvalidateMeasure();
             InvalidateVisual();
         }
         static DropVisual()
