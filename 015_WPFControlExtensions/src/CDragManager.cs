@@ -206,8 +206,8 @@ namespace WPFControlExtensions
         {
             if (Packet != null && Packet.DropTarget != null)
             {
-                Packet.DropTarget.StopPreviewDrop(Packet);
                 Packet.DropTarget.SomethingDropped(Packet);
+                Packet.DropTarget.StopPreviewDrop(Packet);
             }
             Packet = null;
             CDragPopWindow.Pop.MouseMove -= new MouseEventHandler(Pop_MouseMove);

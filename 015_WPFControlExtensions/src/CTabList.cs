@@ -97,8 +97,11 @@ namespace WPFControlExtensions
 			int i = 0;
 			foreach (UIElement child in Children)
 			{
-				// DesiredSize is used, so the gap currently shown is not counted; when a preview
-				// is open, hit positions below the gap read one gap height too high.
+				// The gap currently shown before the item at PreviewAtIndex is counted, so hit
+				// positions match the displayed layout.
+				if (i == atindex)
+					targety += PreviewGap;
+
 				if (targety + child.DesiredSize.Height * 0.5 > localy)
 				{
 					retval = i;
