@@ -291,10 +291,14 @@ namespace WPFControlExtensions
                     CWindowManager.SetIsGathered(cw, false);
 
                     Point gp = CWindowManager.GetGatherPoint(cw);
+                    double fromX = cw.Left;
+                    double fromY = cw.Top;
+                    cw.Left = gp.X;
+                    cw.Top = gp.Y;
                     // With FillBehavior.Stop the animation does not hold Left/Top at the gather
                     // point once the run ends. They fall back to their non-animated values.
-                    cw.BeginAnimation(Window.LeftProperty, new DoubleAnimation(gp.X, ScaleDuration, FillBehavior.Stop));
-                    cw.BeginAnimation(Window.TopProperty, new DoubleAnimation(gp.Y, ScaleDuration, FillBehavior.Stop));
+                    cw.BeginAnimation(Window.LeftProperty, new DoubleAnimation(fromX, gp.X, ScaleDuration, FillBehavior.Stop));
+                    cw.BeginAnimation(Window.TopProperty, new DoubleAnimation(fromY, gp.Y, ScaleDuration, FillBehavior.Stop));
                 }
             }
         }
@@ -528,6 +532,7 @@ namespace WPFControlExtensions
             // Places the window at the screen position of the element's top-right corner.
             // PointToScreen throws when the element is not in a displayed visual tree.
             Point p = _e.PointToScreen(new Point(_e.RenderSize.Width, 0.0));
+            p = PresentationSource.FromVisual(_e).CompositionTarget.TransformFromDevice.Transform(p);
             CShow(p.X, p.Y);
         }
 
