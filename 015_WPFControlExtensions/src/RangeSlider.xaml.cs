@@ -163,11 +163,18 @@ namespace WPFControlExtensions
                         v1 = Maximum;
                         v0 = v1 - dv;
                     }
-                    // Value0 is set before Value1. When moving right, that order lets the Value0
-                    // callback clamp the new v0 to the old Value1 whenever the shift is larger
-                    // than dv.
-                    Value0 = v0;
-                    Value1 = v1;
+                    // The end on the side of the movement is set first, so neither value callback
+                    // clamps the new value against the other end's old value.
+                    if (v1 > Value1)
+                    {
+                        Value1 = v1;
+                        Value0 = v0;
+                    }
+                    else
+                    {
+                        Value0 = v0;
+                        Value1 = v1;
+                    }
                 }
 
                 e.Handled = true;
