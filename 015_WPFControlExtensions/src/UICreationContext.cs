@@ -326,7 +326,7 @@ namespace WPFControlExtensions
             Grid.SetColumn(label, 0);
             
             AddControl(control, wrapInScrollView);
-            Grid.SetColumn(control, 1);
+            Grid.SetColumn(grid.Children[grid.Children.Count - 1], 1);
             // Restores the panel that was current before this call.
             PopPanel();
         }
