@@ -230,6 +230,7 @@ namespace MonolithCoreWPFControls
             // Places the preview's top-left at the panel's top-right corner in screen coordinates,
             // e.g. a 300 wide panel at screen x 100 opens it at x 400.
             Point p = this.PointToScreen(new Point(this.ActualWidth, 0));
+            p = PresentationSource.FromVisual(this).CompositionTarget.TransformFromDevice.Transform(p);
             RasterPreviewDialog.CShow(p.X, p.Y);
             // Owner is set again on every show because the first value from the getter may have
             // been null or may come from another instance of this control.
