@@ -232,6 +232,9 @@ namespace GLGeometry {
             else if (m == TEXTUREWRAPMODE.REPEAT) {
                 return TextureWrapMode.Repeat;
             }
+            else if (m == TEXTUREWRAPMODE.MIRROR) {
+                return TextureWrapMode.MirroredRepeat;
+            }
             return TextureWrapMode.Clamp;
         }
 

@@ -158,6 +158,7 @@ namespace RenderingEngineDX
             if (m == TEXTUREWRAPMODE.CLAMP_TO_BORDER) return (Context as DXRenderingContext).Device.SamplerStates.LinearClamp;
             if (m == TEXTUREWRAPMODE.CLAMP_TO_EDGE) return (Context as DXRenderingContext).Device.SamplerStates.LinearClamp;
             if (m == TEXTUREWRAPMODE.REPEAT) return (Context as DXRenderingContext).Device.SamplerStates.LinearWrap;
+            if (m == TEXTUREWRAPMODE.MIRROR) return (Context as DXRenderingContext).Device.SamplerStates.LinearMirror;
             return (Context as DXRenderingContext).Device.SamplerStates.LinearClamp;
         }
 

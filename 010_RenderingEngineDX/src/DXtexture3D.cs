@@ -16,7 +16,9 @@ namespace RenderingEngineDX
 
         public DXtexture3D(RenderingContext rc, string name, SamplerState _state = null)
             : base(rc, name)
-        { }
+        {
+            if (_state != null) this.Sampler = _state;
+        }
         public override void FromFile(string fname)
         {
         }
@@ -89,7 +91,7 @@ namespace RenderingEngineDX
             }
             else if (m == TEXTUREWRAPMODE.MIRROR)
             {
-                return (Context as DXRenderingContext).Device.SamplerStates.AnisotropicClamp;
+                return (Context as DXRenderingContext).Device.SamplerStates.AnisotropicMirror;
             }
             else if (m == TEXTUREWRAPMODE.REPEAT)
             {

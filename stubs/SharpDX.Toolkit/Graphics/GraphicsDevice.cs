@@ -199,6 +199,8 @@ namespace SharpDX.Toolkit.Graphics
 
         public SamplerState LinearWrap { get; private set; }
 
+        public SamplerState LinearMirror { get; private set; }
+
         public SamplerState PointClamp { get; private set; }
 
         public SamplerState AnisotropicClamp { get; private set; }
