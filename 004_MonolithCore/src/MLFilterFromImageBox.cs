@@ -213,9 +213,9 @@ namespace MonolithCore
 			double[] mask = _mask == null ? null : _mask.Data;
 			VoxelCompositionFunction fnc = _f == null ? VoxelCompositionFunction.Copy : _f;
 
-			double du = 1.0 / (_dst.Rz - 1.0);
-			double dv = 1.0 / (_dst.Rz - 1.0);
-			double dw = 1.0 / (_dst.Rz - 1.0);
+			double du = _dst.Rx > 1 ? 1.0 / (_dst.Rx - 1.0) : 0.0;
+			double dv = _dst.Ry > 1 ? 1.0 / (_dst.Ry - 1.0) : 0.0;
+			double dw = _dst.Rz > 1 ? 1.0 / (_dst.Rz - 1.0) : 0.0;
 			double u = 0.0, v = 0.0, w = 0.0;
             double dstX = 0.0, dstY = 0.0, dstZ = 0.0;
 

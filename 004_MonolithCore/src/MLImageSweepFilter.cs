@@ -205,9 +205,9 @@ namespace MonolithCore
 
 			// Both axes are mapped onto 0..1 so that image Z values and pixel lookups share one
 			// normalized space.
-			double xperimage = 1.0 / (_dst.Rz - 1.0);
-			double ddx = 1.0 / (_dst.Rx - 1.0);
-			double ddy = 1.0 / (_dst.Ry - 1.0);
+			double xperimage = _dst.Rz > 1 ? 1.0 / (_dst.Rz - 1.0) : 0.0;
+			double ddx = _dst.Rx > 1 ? 1.0 / (_dst.Rx - 1.0) : 0.0;
+			double ddy = _dst.Ry > 1 ? 1.0 / (_dst.Ry - 1.0) : 0.0;
 
 			double x = 0, y = 0, z = 0;
 			double tm = 0, d = 0, m0 = 0, m1 = 0, m2 = 0, m3 = 0, mask = 1.0;
@@ -227,7 +227,7 @@ namespace MonolithCore
 
 
 			// Each slice k sits at normalized depth k/(Rz-1), so with Rz = 5 the slices fall at 0,
-			// 0.25, 0.5, 0.75 and 1.0; Rz of 1 gives an infinite step.
+			// 0.25, 0.5, 0.75 and 1.0; Rz of 1 gives a zero step, so its one slice sits at 0.
 			for (int k = 0, l = 0; k < _dst.Rz; k++)
 			{
 				z = k * xperimage;
