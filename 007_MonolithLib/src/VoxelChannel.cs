@@ -907,22 +907,22 @@ namespace MonolithLib
         }
 
         /// <summary>
-        /// Normalized coordinates in [0,1] scale over Rx cells, not Rx-1. Any value mapping at or
+        /// Normalized coordinates in [0,1] scale over Rx-1 cells. Any value mapping at or
         /// past the second-to-last index is pinned to the last cell with a weight of 1, so the top
         /// of the range returns the last voxel. Negative input clamps to index 0, but its fraction
         /// can still be negative. Each axis needs at least 2 voxels.
         /// </summary>
         public override double GetDataAtNormalizedCoordinates(double nx, double ny, double nz)
         {
-            double dx = nx * (Rx - 0);
+            double dx = nx * (Rx - 1);
             int i = (int)dx;
             if (i < 0)
                 i = 0;
-            double dy = ny * (Ry - 0);
+            double dy = ny * (Ry - 1);
             int j = (int)dy;
             if (j < 0)
                 j = 0;
-            double dz = nz * (Rz - 0);
+            double dz = nz * (Rz - 1);
             int k = (int)dz;
             if (k < 0)
                 k = 0;
@@ -976,9 +976,9 @@ namespace MonolithLib
 
         public double GetDataAtNormalizedCoordinatesPeriodic( double nx, double ny, double nz)
         {
-            double tx = nx * (Rx - 0);
-            double ty = ny * (Ry - 0);
-            double tz = nz * (Rz - 0);
+            double tx = nx * (Rx - 1);
+            double ty = ny * (Ry - 1);
+            double tz = nz * (Rz - 1);
 
             // Wraps by Rx - 1, not Rx, so the last plane is treated as a copy of the first and i
             // stays in [0, Rx-2]. Example with Rx = 5 and tx = 6.3: Floor gives 6, 6 % 4 = 2, so i

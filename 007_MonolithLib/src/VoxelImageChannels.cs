@@ -320,12 +320,12 @@ namespace MonolithLib
         /// </summary>
         public Double DWrap(int i, int j, int k)
         {
-            // The C# remainder keeps the sign of a negative index, so only non-negative indices
-            // wrap correctly here.
+            // The C# remainder keeps the sign of a negative index, so the resolution is added and
+            // the remainder taken again to wrap negative indices as well.
             return Data[
-                ((k % mRz) * mRxy) +
-                ((j % mRy) * mRx) +
-                (i % mRx)];
+                ((((k % mRz) + mRz) % mRz) * mRxy) +
+                ((((j % mRy) + mRy) % mRy) * mRx) +
+                (((i % mRx) + mRx) % mRx)];
         }
 
         /// <summary>
@@ -668,11 +668,11 @@ namespace MonolithLib
             vx.di = (vx.x - X0) / DDX;
             vx.dj = (vx.y - Y0) / DDY;
             vx.dk = (vx.z - Z0) / DDZ;
-            // A cast truncates toward zero, so positions slightly below the origin (-1 < di < 0)
-            // still map to index 0 and are accepted.
-            vx.i = (int)vx.di;
-            vx.j = (int)vx.dj;
-            vx.k = (int)vx.dk;
+            // Rounding picks the nearest voxel; positions more than half a voxel below the origin
+            // get a negative index and are refused.
+            vx.i = (int)Math.Floor(vx.di + 0.5);
+            vx.j = (int)Math.Floor(vx.dj + 0.5);
+            vx.k = (int)Math.Floor(vx.dk + 0.5);
             // Out-of-grid points return false and leave vx.v unchanged.
             if (vx.i < 0 || vx.i >= Rx || vx.j < 0 || vx.j >= Ry || vx.k < 0 || vx.k >= Rz)
                 return false;
