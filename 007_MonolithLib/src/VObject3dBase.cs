@@ -85,8 +85,8 @@ namespace MonolithLib
             set { mTTransform = value;  this.TUpdateTranform(); }
         }
         /// <summary>
-        /// Turning the transform on starts from a new CRigidTransform. The complete matrices are
-        /// not updated until TUpdateTranform runs.
+        /// Turning the transform on starts from a new CRigidTransform; turning it off leaves a root
+        /// at identity. The complete matrices and the children are then updated.
         /// </summary>
         public bool HasTransform
         {
@@ -102,7 +102,10 @@ namespace MonolithLib
                 else
                 {
                     mTTransform = null;
+                    mTCompleteMatrix.Identity();
+                    mTCompleteMatrixInverse.Identity();
                 }
+                this.TUpdateTranform();
             }
         }
         /// <summary>
