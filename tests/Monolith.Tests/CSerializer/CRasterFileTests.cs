@@ -47,5 +47,28 @@ namespace Monolith.Tests.CSerializer
                 File.Delete(fname);
             }
         }
+
+        [Fact]
+        public void FourDimensionalArray_ComesBackFromFile_AndSoDoesTheTokenAfterIt()
+        {
+            string fname = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".crf");
+            int[,,,] a = { { { { 1, 2, 3 }, { 4, 5, 6 } } }, { { { 7, 8, 9 }, { 10, 11, 12 } } } };
+            CRasterFile f = new CRasterFile();
+            f.AddToken("Grid", a);
+            f.AddToken("Last", 7L);
+            try
+            {
+                f.Write(fname);
+                CRasterFile g = new CRasterFile();
+                g.Read(fname);
+
+                Assert.Equal(a, g.Root.GetDataByName<int[,,,]>("Grid"));
+                Assert.Equal(7L, g.Root.GetDataByName<long>("Last"));
+            }
+            finally
+            {
+                File.Delete(fname);
+            }
+        }
     }
 }

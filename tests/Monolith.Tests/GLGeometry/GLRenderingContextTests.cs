@@ -137,6 +137,64 @@ namespace Monolith.Tests.GLGeometry
             }
         }
 
+        [Fact]
+        public void AddBlurCapacity_GrowingTheBlurTarget_DrawsWithDepthTestOverTheNewSize()
+        {
+            using (var f = new Form())
+            {
+                var rc = Open(f);
+                rc.AddBlurCapacity(8, 8);
+                rc.AddBlurCapacity(16, 16);
+                RenderingFBO fbo = rc.BlurFBO;
+                ShaderProgram flat = rc.CreateShader("flat");
+                flat.Initialize(FlatVS, FlatFS);
+
+                fbo.Bind(true);
+                rc.SetClearColor(0, 0, 0, 1);
+                rc.Clear(true, true);
+                rc.DepthTest = true;
+                rc.PushViewMatrix(new CMatrix());
+                rc.PushProjectionMatrix(new CMatrix());
+                rc.PushShader(flat);
+                rc.Draw.Color(0.0, 1.0, 0.0, 1.0);
+                rc.Draw.Quad(new CVector(-1, -1, 0), new CVector(1, -1, 0), new CVector(1, 1, 0), new CVector(-1, 1, 0));
+                byte[] p = Pixel(12, 12);
+                rc.PopShader();
+                fbo.UnBind();
+
+                Assert.Equal(new byte[] { 0, 255, 0, 255 }, p);
+            }
+        }
+
+        [Fact]
+        public void SetNormalBlend_QuadAtThreeQuartersAlphaOverBlack_ShowsThreeQuartersOfItsColour()
+        {
+            using (var f = new Form())
+            {
+                var rc = Open(f);
+                RenderingFBO fbo = rc.CreateFBO(8, 8, false);
+                ShaderProgram flat = rc.CreateShader("flat");
+                flat.Initialize(FlatVS, FlatFS);
+
+                fbo.Bind(true);
+                rc.SetClearColor(0, 0, 0, 1);
+                rc.Clear(true, true);
+                rc.DepthTest = false;
+                rc.SetNormalBlend();
+                rc.PushViewMatrix(new CMatrix());
+                rc.PushProjectionMatrix(new CMatrix());
+                rc.PushShader(flat);
+                rc.Draw.Color(0.0, 1.0, 0.0, 0.75);
+                rc.Draw.Quad(new CVector(-1, -1, 0), new CVector(1, -1, 0), new CVector(1, 1, 0), new CVector(-1, 1, 0));
+                byte[] p = Pixel(4, 4);
+                rc.PopShader();
+                fbo.UnBind();
+
+                Assert.Equal(0, p[0]);
+                Assert.InRange(p[1], 190, 192);
+            }
+        }
+
         /// <summary>
         /// A square of side 2 in the x = 0 plane, around the origin the viewport camera looks at.
         /// </summary>

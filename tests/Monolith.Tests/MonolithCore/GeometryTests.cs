@@ -212,5 +212,32 @@ namespace Monolith.Tests.MonolithCore
             Assert.Equal(-1.0, e.w, 6);
             Assert.Same(origin, g.SelectedManipulator);
         }
+
+        [Fact]
+        public void TogglingHasTransform_RecomputesTheNodeAndItsChildren()
+        {
+            var rc = Context();
+            var parent = new CVisual3dBaseWithTransform(rc, 0, true);
+            parent.OffsetLocal = new CVector(10, 0, 0);
+            var child = new CVisual3dBaseWithTransform(rc, 0, false);
+            child.TParent = parent;
+
+            // Given its own transform, the child sits in its parent's space.
+            child.HasTransform = true;
+            Near(child.TCompleteMatrix.TransformPoint(new CVector(0, 0, 0)), 10, 0, 0);
+
+            // The root without a transform no longer moves its child.
+            parent.HasTransform = false;
+            Near(child.TCompleteMatrix.TransformPoint(new CVector(0, 0, 0)), 0, 0, 0);
+        }
+
+        [Fact]
+        public void GridVolume_NewResolution_SpreadsItsNodesOverTheExtent()
+        {
+            var g = new MLGridVolume(Context(), 3, 3, 3);
+            g.SetDimensions(new CVector(0, 0, 0), new CVector(1, 1, 1));
+            g.ResolutionX = 5;
+            Near(g.IndexToPoint(4, 2, 2), 1, 1, 1);
+        }
     }
 }

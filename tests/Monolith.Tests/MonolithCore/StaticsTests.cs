@@ -165,6 +165,33 @@ namespace Monolith.Tests.MonolithCore
         }
 
         [Fact]
+        public void RemovingTheCurrentLoadCase_LeavesNoCaseAndNoLoads()
+        {
+            MLStatica st = Block();
+            st.LoadCases.RemoveLoadCase(st.LoadCases.CurrentLoadCase);
+            st.UpdateLoads();
+
+            Assert.Null(st.LoadCases.CurrentLoadCase);
+            foreach (StatNode3D n in st.StatSystem.Nodes.Values)
+                Assert.Equal(0.0, n.AppliedLoad.Length);
+        }
+
+        [Fact]
+        public void Render_LeavesTheCallersModelMatrix()
+        {
+            MLStatica st = Block();
+            // the volume is left out: its 3D textures are freed by a finalizer that has no GL context
+            st.VolumeSprite.IsVisible = false;
+            RenderingContext rc = TestContext.Get();
+            var m = new CMatrix();
+            m.SetTranslation(1, 2, 3);
+            rc.PushModelMatrix(m);
+            st.Render(rc);
+            Assert.Equal(new CVector(1, 2, 3).ToString(), rc.ModelTransform.Current.Translation.ToString());
+            rc.PopModelMatrix();
+        }
+
+        [Fact]
         public void Materials_MixByTheStrengthGraph()
         {
             var m = new MLStatBiMaterial();

@@ -62,6 +62,24 @@ namespace Monolith.Tests.MonolithLib
         }
 
         [Fact]
+        public void PeriodicBorderTakesItsTapsFromTheOtherSide()
+        {
+            MLResampler rs = new MLResampler();
+            rs.Kernel = new MLResampleKernelLanczos3();
+            rs.PeriodicBC = true;
+            // one period over the box: the last plane repeats the first
+            Func<double, double> wave = x => Math.Cos(2 * Math.PI * x / (SrcR - 1));
+            VoxelImage src = Image(SrcR, i => wave(i));
+            VoxelImage dst = new VoxelImage(VoxelImageLayout.SHAPE);
+            dst.SetDimensions(SrcR, SrcR, SrcR, 0, 0, 0, 1, 1, 1);
+
+            // half a voxel along x, so the taps of the border voxels fall outside the source
+            rs.ReSample(dst.Channels[0], src.Channels[0], CMatrix.TranslateTransform(0.5 / (SrcR - 1), 0, 0), VoxelCompositionFunction.Copy, null);
+            for (int i = 0; i < SrcR; i++)
+                Assert.InRange(dst.Channels[0].D(i, 0, 0), wave(i + 0.5) - 0.01, wave(i + 0.5) + 0.01);
+        }
+
+        [Fact]
         public void KernelComesBackFromFileByGuid()
         {
             MLResampler rs = new MLResampler();

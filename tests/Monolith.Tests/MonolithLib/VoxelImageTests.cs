@@ -76,6 +76,42 @@ namespace Monolith.Tests.MonolithLib
         }
 
         [Fact]
+        public void ResampledRampKeepsItsValuesInPlace()
+        {
+            // a ramp over 5 voxels resampled onto 9 over the same box: voxel i lies at source index i / 2
+            VoxelImage vi = new VoxelImage(VoxelImageLayout.SHAPE);
+            vi.SetDimensions(5, 5, 5, 0, 0, 0, 1, 1, 1);
+            VoxelChannelVectorField field = new VoxelChannelVectorField(5, 5, 5);
+            for (int n = 0; n < vi.Channels[0].RTotal; n++)
+            {
+                vi.Channels[0].Data[n] = n % 5;
+                field.Data[n] = new CVector(n % 5, 0, 0);
+            }
+
+            vi.Resample(9, 9, 9);
+            VoxelChannelVectorField fine = new VoxelChannelVectorField(9, 9, 9);
+            field.CopyResampledTo(fine, false);
+            for (int i = 0; i < 9; i++)
+            {
+                Assert.Equal(i * 0.5, vi.Channels[0].D(i, 4, 8), 9);
+                Assert.Equal(i * 0.5, fine.D(i, 4, 8).x, 9);
+            }
+        }
+
+        [Fact]
+        public void HistogramSpansTheValuesOfTheChannel()
+        {
+            VoxelChannel c = new VoxelChannel(VoxelImageLayout.SHAPECHANNEL);
+            c.CopyFrom(new double[] { 0, 1, 2, 3, 4, 5, 6, 7 }, 2, 2, 2);
+            VoxelHistogram h = new VoxelHistogram();
+            h.Build(c, 4);
+
+            Assert.Equal(0, h.HMin);
+            Assert.Equal(7, h.HMax);
+            Assert.Equal(new[] { 0.25, 0.25, 0.25, 0.25 }, h.Values);
+        }
+
+        [Fact]
         public void VolFileGivesTheSameImageBack()
         {
             VoxelImage vi = MakeImage();

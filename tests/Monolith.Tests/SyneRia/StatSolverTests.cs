@@ -134,5 +134,137 @@ namespace Monolith.Tests.SyneRia
             Assert.Equal(sigma, s.EigenVal(0), sigma * 1e-6);
             Assert.Equal(sigma * 8 / sys.Material.Em, sys.GetNode(8, 2).u.x, sigma * 8 / sys.Material.Em * 1e-6);
         }
+
+        [Fact]
+        public void CantileverWithHalfStiffness_EndForceBalancesTheTipLoad()
+        {
+            const double P = 1000.0;
+            var sys = new StatSystem();
+            sys.DeadLoadFactor = 0;
+            var cs = sys.AddSection(sys.AddMaterial(MATERIALTYPES.STEEL, "steel"), "square");
+            cs.SqrSolid(0.1);
+            var n0 = sys.AddNode(0, 0, 0, BOUNDARYCONDITIONS.ALL);
+            var n1 = sys.AddNode(2, 0, 0);
+            var b = sys.AddBeam(n0, n1, cs);
+            b.StiffnessMultiplier = 0.5;
+            n1.AddLoad(0, 0, -P);
+
+            sys.SolveSystem();
+
+            // Recovered from the displacements of the half-stiff beam, the end force still equals the load.
+            Assert.Equal(P, Math.Abs(b.ForceAtNode0.z), P * 1e-6);
+        }
+
+        [Fact]
+        public void CantileverUnderSelfWeightAcrossItsAxis_DoesNotTwist()
+        {
+            var sys = new StatSystem();
+            sys.DeadLoadFactor = 1;
+            sys.GravityDirection = new CVector(0, -1, 0);
+            var cs = sys.AddSection(sys.AddMaterial(MATERIALTYPES.STEEL, "steel"), "square");
+            cs.SqrSolid(0.1);
+            var n0 = sys.AddNode(0, 0, 0, BOUNDARYCONDITIONS.ALL);
+            var n1 = sys.AddNode(2, 0, 0);
+            sys.AddBeam(n0, n1, cs);
+
+            sys.SolveSystem();
+
+            // The load bends the beam about z; nothing turns it about its own axis.
+            Assert.True(n1.r.z != 0);
+            Assert.Equal(0, n1.r.x, Math.Abs(n1.r.z) * 1e-9);
+        }
+
+        [Fact]
+        public void ClampedBeamUnderSelfWeight_InterpolatedRotationIsTheSlopeOfTheDeflection()
+        {
+            var sys = new StatSystem();
+            sys.DeadLoadFactor = 1;
+            var cs = sys.AddSection(sys.AddMaterial(MATERIALTYPES.STEEL, "steel"), "square");
+            cs.SqrSolid(0.1);
+            var b = sys.AddBeam(sys.AddNode(0, 0, 0, BOUNDARYCONDITIONS.ALL), sys.AddNode(4, 0, 0, BOUNDARYCONDITIONS.ALL), cs);
+            sys.SolveSystem();
+
+            const double t = 0.25, h = 1e-4;
+            var at = new StatBeamResults { t = t };
+            var before = new StatBeamResults { t = t - h };
+            var after = new StatBeamResults { t = t + h };
+            b.GetInterpolatedAxisResultsAt(sys.GravityDirection, 1, at);
+            b.GetInterpolatedAxisResultsAt(sys.GravityDirection, 1, before);
+            b.GetInterpolatedAxisResultsAt(sys.GravityDirection, 1, after);
+
+            // The rotation about y is minus the slope of the z deflection.
+            double slope = (after.AxisdeflL.z - before.AxisdeflL.z) / (2 * h * b.Length0);
+            Assert.Equal(-slope, at.AxisrotL.y, Math.Abs(slope) * 1e-6);
+        }
+
+        [Fact]
+        public void HollowRectangle_TorsionConstantIsThatOfTheThinWalledTube()
+        {
+            // Bredt: J = 4 Am^2 t / s with the mid-line area Am = 0.095 * 0.195 and length s = 2 * (0.095 + 0.195).
+            var hollow = new StatCrossSection("tube", null);
+            hollow.RectangleHollow(0.1, 0.2, 0.005);
+            var solid = new StatCrossSection("bar", null);
+            solid.RectangleSolid(0.1, 0.2);
+
+            double am = 0.095 * 0.195;
+            Assert.Equal(4 * am * am * 0.005 / (2 * (0.095 + 0.195)), hollow.Jxx, 1e-12);
+            Assert.InRange(hollow.Jxx, 0, solid.Jxx);
+        }
+
+        [Fact]
+        public void ShellUnderUniaxialTension_VonMisesEqualsTheStress()
+        {
+            // A 1 x 1 membrane, thickness 0.01, pulled along x by F at its right edge.
+            const double F = 1000.0, th = 0.01;
+            var sys = new StatSystem();
+            sys.DeadLoadFactor = 0;
+            var steel = sys.AddMaterial(MATERIALTYPES.STEEL, "steel");
+            var held = BOUNDARYCONDITIONS.Z | BOUNDARYCONDITIONS.ROTATIONS;
+            var n0 = sys.AddNode(0, 0, 0, held | BOUNDARYCONDITIONS.X | BOUNDARYCONDITIONS.Y);
+            var n1 = sys.AddNode(1, 0, 0, held);
+            var n2 = sys.AddNode(1, 1, 0, held);
+            var n3 = sys.AddNode(0, 1, 0, held | BOUNDARYCONDITIONS.X);
+            var q = sys.AddQuad(n0, n1, n2, n3, steel, th);
+            n1.AddLoad(F / 2, 0, 0);
+            n2.AddLoad(F / 2, 0, 0);
+
+            sys.SolveSystem();
+
+            double sigma = F / th;
+            Assert.Equal(sigma, q.Stress.XX, sigma * 1e-6);
+            Assert.Equal(sigma, q.VonMisesStressMax, sigma * 1e-6);
+        }
+
+        [Fact]
+        public void Plate2D_GlobalStiffness_GivesNoForceForARigidShift()
+        {
+            var sys = new StatSystem2D();
+            sys.SetDimensions(0, 0, 2, 2, 2);
+            double[] k = sys.GetGlobalStiffnessMatrix();
+            int n = sys.Nodes.Count * 2;
+
+            // Shifting every node by 1 in x strains nothing, so every row of K sums to zero over the x columns.
+            for (int r = 0; r < n; r++)
+            {
+                double f = 0;
+                for (int c = 0; c < n; c += 2) f += k[r * n + c];
+                Assert.Equal(0, f, k[r * n + r] * 1e-9 + 1e-9);
+            }
+            Assert.True(k[8 * n + 8] > 0);
+        }
+
+        [Fact]
+        public void Plate2D_DeadLoad_AddsUpToThePlateWeight()
+        {
+            var sys = new StatSystem2D();
+            sys.SetDimensions(0, 0, 4, 2, 4);
+            sys.DeadLoadFactor = 1;
+            sys.ApplyDeadLoad();
+
+            double sum = 0;
+            foreach (var nd in sys.Nodes.Values) sum += nd.DeadLoad.y;
+            double weight = 4 * 2 * sys.Thickness * sys.Material.SpecificWeight;
+            Assert.Equal(-weight, sum, weight * 1e-9);
+        }
     }
 }

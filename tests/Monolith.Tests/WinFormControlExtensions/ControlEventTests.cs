@@ -143,5 +143,44 @@ namespace Monolith.Tests.WinFormControlExtensions
             Assert.Equal(Color.FromArgb(255, 128, 0, 0), got.C);
             Assert.False(got.Mousetriggered);
         }
+
+        [Fact]
+        public void CColor_ClickAfterAResizeHitsTheBarAtItsNewSize()
+        {
+            var c = new CColor { Size = new Size(100, 50) };
+            c.UpdateRectangles();
+            c.Size = new Size(200, 100);
+            using (var bmp = new Bitmap(200, 100))
+            using (var g = Graphics.FromImage(bmp))
+                Raise(c, "OnPaint", new PaintEventArgs(g, c.ClientRectangle));
+            ColorValueChanedEventArgs got = null;
+            c.ValueChanged += (s, e) => got = e;
+
+            // The red bar now spans y 2 to 98; y 74 lies below the old 50-pixel bars.
+            Raise(c, "OnMouseDown", Left(10, 74));
+
+            Assert.NotNull(got);
+            Assert.Equal(0.25, got.R);
+        }
+
+        class Gauge
+        {
+            double level;
+            public double Level { get { return level; } set { if (value > 5) throw new ArgumentOutOfRangeException(); level = value; } }
+        }
+
+        [Fact]
+        public void CScrollBar_WiredPropertyThatRejectsAValueStillTakesLaterOnes()
+        {
+            var sb = new CScrollBar { Width = 200, Max = 10 };
+            var g = new Gauge();
+            sb.WireTo(g, "Level");
+
+            // 6.5 is refused by the setter; the binding must still pass on 2.5 afterwards.
+            Raise(sb, "OnMouseDown", Left(130, 5));
+            Raise(sb, "OnMouseDown", Left(50, 5));
+
+            Assert.Equal(2.5, g.Level);
+        }
     }
 }
