@@ -1,4 +1,4 @@
-// The ColorFilter effect that 005's tool buttons name (assembly WPFEffectExtensions), written for
+// The ColorFilter effect that MonolithCoreWPFControls' tool buttons name (assembly WPFEffectExtensions), written for
 // this project with no pixel shader, as no HLSL compiler runs here: the icons draw unchanged.
 using System.Windows.Media.Effects;
 
