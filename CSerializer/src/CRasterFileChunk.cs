@@ -206,7 +206,7 @@ namespace CSerializer
         public override void Read(BinaryReader r)
         {
             // The flags byte is read only to keep the stream in step. Its value is ignored.
-            Byte dog = r.ReadByte();
+            Byte flags = r.ReadByte();
             Name = r.ReadString();
             Data = CRasterFileChunkType.ReadChunk(r);
         }
@@ -298,7 +298,7 @@ namespace CSerializer
 
         public override void Read(BinaryReader r)
         {
-            byte dog = r.ReadByte();
+            byte flags = r.ReadByte();
             Name = r.ReadString();
             int N = r.ReadInt32();
 

@@ -23,12 +23,12 @@ namespace GLGeometry
             ID = GL.CreateShader(ShaderType.FragmentShader);
             GL.ShaderSource(ID, Code);
             GL.CompileShader(ID);
-            Int32 log = 0;
-            GL.GetShader(ID, ShaderParameter.CompileStatus, out log);
+            Int32 compileStatus = 0;
+            GL.GetShader(ID, ShaderParameter.CompileStatus, out compileStatus);
             ShaderDebug = GL.GetShaderInfoLog(ID);
             // CompileStatus is 1 on success; on failure the log is only printed, and ID stays set
             // to the failed shader.
-            if ( log != 1)
+            if ( compileStatus != 1)
             {
                 Console.WriteLine( ShaderDebug );
             }
@@ -66,11 +66,11 @@ namespace GLGeometry
             ID = GL.CreateShader(ShaderType.VertexShader);
             GL.ShaderSource(ID, Code);
             GL.CompileShader(ID);
-            Int32 log = 0;
-            GL.GetShader(ID, ShaderParameter.CompileStatus, out log);
+            Int32 compileStatus = 0;
+            GL.GetShader(ID, ShaderParameter.CompileStatus, out compileStatus);
             ShaderDebug = GL.GetShaderInfoLog(ID);
             // Failure is reported only through ShaderDebug and the console; Build does not throw.
-            if (log != 1)
+            if (compileStatus != 1)
             {
                 Console.WriteLine(ShaderDebug);
             }

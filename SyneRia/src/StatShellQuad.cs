@@ -778,10 +778,10 @@ namespace SyneRia
             // _k1 = matrix accumulated, upper triangle only
 
             int i, id, j, jd;
-            double andy;
+            double nuMinusOne;
 
-            // Here andy = ν−1, so −andy/2 = (1−ν)/2 is the shear term of the plane-stress matrix.
-            andy = _nu - 1.0;
+            // Here nuMinusOne = ν−1, so −nuMinusOne/2 = (1−ν)/2 is the shear term of the plane-stress matrix.
+            nuMinusOne = _nu - 1.0;
 
             for (i = 0; i < 4; i++)
             {
@@ -791,8 +791,8 @@ namespace SyneRia
                 {
                     jd = j + j;
 
-                    _k1[id, jd] += _mu * (_dnx[i] * _dnx[j] - _dny[i] * _dny[j] * andy * 0.5);
-                    _k1[id + 1, jd + 1] += _mu * (_dny[i] * _dny[j] - _dnx[i] * _dnx[j] * andy * 0.5);
+                    _k1[id, jd] += _mu * (_dnx[i] * _dnx[j] - _dny[i] * _dny[j] * nuMinusOne * 0.5);
+                    _k1[id + 1, jd + 1] += _mu * (_dny[i] * _dny[j] - _dnx[i] * _dnx[j] * nuMinusOne * 0.5);
 
                     if (i == j)
                     {
@@ -800,8 +800,8 @@ namespace SyneRia
                     }
                     else
                     {
-                        _k1[id, jd + 1] += _mu * (-(_dnx[j] * _dny[i] * andy) * 0.5 + _dnx[i] * _dny[j] * _nu);
-                        _k1[id + 1, jd] += _mu * (-(_dnx[i] * _dny[j] * andy) * 0.5 + _dnx[j] * _dny[i] * _nu);
+                        _k1[id, jd + 1] += _mu * (-(_dnx[j] * _dny[i] * nuMinusOne) * 0.5 + _dnx[i] * _dny[j] * _nu);
+                        _k1[id + 1, jd] += _mu * (-(_dnx[i] * _dny[j] * nuMinusOne) * 0.5 + _dnx[j] * _dny[i] * _nu);
                     }
                 }
             }
@@ -816,9 +816,9 @@ namespace SyneRia
             // _k2 = matrix accumulated, upper triangle only
 
             int i, id, j, jd;
-            double andy;
+            double nuMinusOne;
 
-            andy = _nu - 1.0;
+            nuMinusOne = _nu - 1.0;
 
             for (i = 0; i < 4; i++)
             {
@@ -828,8 +828,8 @@ namespace SyneRia
                 {
                     jd = j * 3;
 
-                    _k2[id + 1, jd + 1] += _mu * (_dny[i] * _dny[j] - _dnx[i] * _dnx[j] * andy * 0.5);
-                    _k2[id + 2, jd + 2] += _mu * (_dnx[i] * _dnx[j] - _dny[i] * _dny[j] * andy * 0.5);
+                    _k2[id + 1, jd + 1] += _mu * (_dny[i] * _dny[j] - _dnx[i] * _dnx[j] * nuMinusOne * 0.5);
+                    _k2[id + 2, jd + 2] += _mu * (_dnx[i] * _dnx[j] - _dny[i] * _dny[j] * nuMinusOne * 0.5);
 
                     if (i == j)
                     {
@@ -837,8 +837,8 @@ namespace SyneRia
                     }
                     else
                     {
-                        _k2[id + 1, jd + 2] += _mu * ((_dnx[i] * _dny[j] * andy - 2.0 * _dnx[j] * _dny[i] * _nu) * 0.5);
-                        _k2[id + 2, jd + 1] += _mu * ((_dnx[j] * _dny[i] * andy - 2.0 * _dnx[i] * _dny[j] * _nu) * 0.5);
+                        _k2[id + 1, jd + 2] += _mu * ((_dnx[i] * _dny[j] * nuMinusOne - 2.0 * _dnx[j] * _dny[i] * _nu) * 0.5);
+                        _k2[id + 2, jd + 1] += _mu * ((_dnx[j] * _dny[i] * nuMinusOne - 2.0 * _dnx[i] * _dny[j] * _nu) * 0.5);
                     }
                 }
             }

@@ -1006,7 +1006,7 @@ namespace SyneRia
             double minbeamlengthstore = MinimumBeamLength;
             double minbeamlengthstore2 = minbeamlength2;
             double tolstore = PointMergeTolerance;
-            double tolsoter2 = mergetolerance2;
+            double tolstore2 = mergetolerance2;
 
             // Merging and length checks are turned off so that the new interior nodes are never
             // snapped onto existing ones and no short piece is rejected. The settings are restored
@@ -1065,7 +1065,7 @@ namespace SyneRia
             MinimumBeamLength = minbeamlengthstore;
             minbeamlength2 = minbeamlengthstore2;
             PointMergeTolerance = tolstore;
-            mergetolerance2 = tolsoter2;
+            mergetolerance2 = tolstore2;
         }
 
         /// <summary>

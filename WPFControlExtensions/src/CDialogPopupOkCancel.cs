@@ -27,8 +27,8 @@ namespace WPFControlExtensions
             // Sets the base content to the button grid; the overridden ClientContent below then
             // forwards to the inner area of that grid.
             base.ClientContent = MainGrid;
-            MainGrid.OkPressed +=(lol) => OnOk();
-            MainGrid.CancelPressed +=(lol) => OnCancel();
+            MainGrid.OkPressed +=(sender) => OnOk();
+            MainGrid.CancelPressed +=(sender) => OnCancel();
 
             
             // Closing via the frame button is treated the same as pressing Cancel.
