@@ -40,7 +40,7 @@ namespace GLGeometry {
         }
 
         public static OpenTK.Graphics.OpenGL.TextureWrapMode ConvertWrapMode(RenderingGeneric.TEXTUREWRAPMODE m) {
-            if (m == RenderingGeneric.TEXTUREWRAPMODE.REWEAT)
+            if (m == RenderingGeneric.TEXTUREWRAPMODE.REPEAT)
                 return OpenTK.Graphics.OpenGL.TextureWrapMode.Repeat;
             if (m == RenderingGeneric.TEXTUREWRAPMODE.CLAMP)
                 return OpenTK.Graphics.OpenGL.TextureWrapMode.ClampToEdge;

@@ -15,6 +15,5 @@ namespace RenderingGeneric
         CLAMP_TO_EDGE = CLAMPTOEDGE,
         CLAMP_TO_BORDER = CLAMPTOBORDER,
         MIRROR = MIRRORED,
-        REWEAT = REPEAT,
     }
 }
