@@ -276,7 +276,7 @@ namespace CSerializer
 
         public override void Write(BinaryWriter w)
         {
-            w.Write((Byte)1);
+            w.Write((Byte)CRASTERFILECHUNKCODE.GROUPSTART);
             w.Write((Byte)this.DataFlags);
             w.Write(Name);
             w.Write(Children.Count);
@@ -284,7 +284,7 @@ namespace CSerializer
                 child.Write(w);
             // The child count is written, but the trailing marker is what actually ends the group.
             // Both must stay, because Read uses both of them.
-            w.Write((Byte)2);
+            w.Write((Byte)CRASTERFILECHUNKCODE.GROUPEND);
         }
 
         public override void WriteXML(XmlWriter w)

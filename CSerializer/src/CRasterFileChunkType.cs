@@ -278,7 +278,7 @@ namespace CSerializer
             // the elements. Scalar layout: the code followed by the value.
             if (type.IsArray)
             {
-                w.Write((byte)1);
+                w.Write((byte)CRASTERFILETYPES.ARRAY);
                 w.Write(Code);
 
                 int rank = type.GetArrayRank();

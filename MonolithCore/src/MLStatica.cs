@@ -1050,7 +1050,7 @@ namespace MonolithCore {
         public List<StressLine3D> StressLines { get { return stressLines; } }
 
         public double ElementSizeIn {
-            get { return statSystem.ElementSize * 39.37007874015748; }
+            get { return statSystem.ElementSize * meterToRhinoInches; }
         }
 
         /// <summary>
@@ -1143,13 +1143,13 @@ namespace MonolithCore {
             rc.Draw.Color(0, 0.6, 1, 0.5);
             // The marker size scales with the box diagonal (5% halo, 1% core), converted from
             // meters to inches.
-            rc.Draw.Sprite(maxDeflectionPoint, statSystem.BoxDiagonalLength * 0.05 * 39.37007874015748, rc.PointTexture);
+            rc.Draw.Sprite(maxDeflectionPoint, statSystem.BoxDiagonalLength * 0.05 * meterToRhinoInches, rc.PointTexture);
             rc.Draw.Color(0, 0, 0.5, 0.8);
-            rc.Draw.Sprite(maxDeflectionPoint, statSystem.BoxDiagonalLength * 0.01 * 39.37007874015748, rc.PointTexture);
+            rc.Draw.Sprite(maxDeflectionPoint, statSystem.BoxDiagonalLength * 0.01 * meterToRhinoInches, rc.PointTexture);
             rc.Draw.Color(1, 0, 0, 0.5);
-            rc.Draw.Sprite(maxStressPoint, statSystem.BoxDiagonalLength * 0.05 * 39.37007874015748, rc.PointTexture);
+            rc.Draw.Sprite(maxStressPoint, statSystem.BoxDiagonalLength * 0.05 * meterToRhinoInches, rc.PointTexture);
             rc.Draw.Color(1, 0, 0, 0.8);
-            rc.Draw.Sprite(maxStressPoint, statSystem.BoxDiagonalLength * 0.01 * 39.37007874015748, rc.PointTexture);
+            rc.Draw.Sprite(maxStressPoint, statSystem.BoxDiagonalLength * 0.01 * meterToRhinoInches, rc.PointTexture);
 
 
 

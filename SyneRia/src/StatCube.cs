@@ -62,7 +62,7 @@ namespace SyneRia
             get
             {
                 // Converts density to weight using standard gravity in m/s^2.
-                return MatDensity * 9.80665002864;
+                return MatDensity * StatMaterial.c_grav;
             }
         }
 
