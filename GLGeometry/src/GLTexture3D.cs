@@ -31,7 +31,7 @@ namespace GLGeometry {
         public override void BindAt(int i) {         
                 // The unit must be made active before binding, so the texture lands on unit i
                 // rather than whichever unit was last active.
-                GL.ActiveTexture(TextureUnit.Texture0 + (int)i);
+                GL.ActiveTexture(TextureUnit.Texture0 + i);
                 this.Bind();
         }
         override protected void Bind() {

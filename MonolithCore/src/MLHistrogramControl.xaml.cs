@@ -244,7 +244,6 @@ namespace MonolithCore
             base.OnRender(drawingContext);
 
 			if (hfilter == null) return;
-            double controlwidth = ActualWidth;
             double controlheight = ActualHeight - ThumbCanvas.ActualHeight;
 
 			double max = hfilter.Histogram.HMax;

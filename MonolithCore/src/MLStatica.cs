@@ -1035,9 +1035,8 @@ namespace MonolithCore {
             foreach (var sl in stressLines) {
                 var pl = new Rhino.Geometry.Polyline();
                 foreach (var p in sl.Points) {
-                    var p2 = p;
                     // Points are stored in meters and written in inches.
-                    pl.Add(p2.p.x * meterToRhinoInches, p2.p.y * meterToRhinoInches, p2.p.z * meterToRhinoInches);
+                    pl.Add(p.p.x * meterToRhinoInches, p.p.y * meterToRhinoInches, p.p.z * meterToRhinoInches);
                 }
                 var attr = new Rhino.DocObjects.ObjectAttributes();
                 attr.LayerIndex = l1 + sl.Direction;

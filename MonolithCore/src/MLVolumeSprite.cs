@@ -470,8 +470,7 @@ namespace MonolithCore
       for (int i = 0; i < Layers; i++)
       {
         double f = i * ds;
-        double fp = f;
-        CVector p = cp - rc.CurrentCamera.VZ * ((fp - 0.5) * dist);
+        CVector p = cp - rc.CurrentCamera.VZ * ((f - 0.5) * dist);
         p -= rc.CurrentCamera.VX * size * 0.5;
         p -= rc.CurrentCamera.VY * size * 0.5;
 

@@ -248,7 +248,7 @@ namespace MonolithCoreWPFControls
 
         public static readonly DependencyProperty IsPreviewVisibleProperty =
             DependencyProperty.Register("IsPreviewVisible", typeof(bool), typeof(WPFRasterizationUIControl),
-                new FrameworkPropertyMetadata((bool)false,
+                new FrameworkPropertyMetadata(false,
                     FrameworkPropertyMetadataOptions.AffectsRender,
                     new PropertyChangedCallback(IsPreviewVisibleChangedCallback)));
 

@@ -213,7 +213,7 @@ namespace RenderingEngineDX
                             dataStream.Seek((py * db.RowPitch) + (px * 4), System.IO.SeekOrigin.Begin);
                             // Maps the stored value from -1..1 to 0..1; e.g. 0.0 becomes 0.5 and
                             // 1.0 stays 1.0.
-                            z[p] = ((float)dataStream.Read<float>() + 1.0f) * 0.5f;
+                            z[p] = (dataStream.Read<float>() + 1.0f) * 0.5f;
                         }
                         p++;
                     }

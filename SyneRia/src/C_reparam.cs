@@ -671,8 +671,7 @@ namespace SyneRia
                         if (i != j)
                         {
                             CVector d = rn[j].P - rn[i].P;
-                            var dist = d.Normalize();
-                            double ds = dist;
+                            double ds = d.Normalize();
                             if (ds < dmin)
                             {
                                 dmin = ds;

@@ -41,7 +41,6 @@ namespace WinFormControlExtensions
 		public virtual void ReLayout(Object Layer, LayoutEventArgs e)
 			{
 			int w;
-			int h;
 			int indent;
 
 			if (ThisControl.Parent == null)
