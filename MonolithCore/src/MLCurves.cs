@@ -178,9 +178,8 @@ namespace MonolithCore
             // 0.0197.
             double factor = 0.0393701;
 
-            for (int i = 0; i < file3dm.Objects.Count; i++)
+            foreach (var o in file3dm.Objects)
             {
-                var o = file3dm.Objects.ElementAt(i);
                 if (o.Geometry != null)
                 {
                     if (o.Geometry is Rhino.Geometry.Curve)

@@ -188,9 +188,8 @@ namespace MonolithCore
             this.mesh.Clear();
             Rhino.Geometry.Mesh mesh = new Rhino.Geometry.Mesh();
             // ome meshes in rhino are not made of triangles, resulting artifacts
-            for (int i = 0; i < m.Objects.Count; i++)
+            foreach (File3dmObject o in m.Objects)
             {
-                File3dmObject o = m.Objects.ElementAt(i);
                 // Only mesh objects are merged; other geometry is skipped.
                 if (o.Geometry == null || !(o.Geometry is Rhino.Geometry.Mesh)) continue;
                 mesh.Append(o.Geometry as Rhino.Geometry.Mesh);
