@@ -157,6 +157,7 @@ namespace GLGeometry
                  // RENDER SCENE
 
                  selectables.RenderForSelection(Context);
+                 Context.PopProjectionMatrix();
               
                  // The readback below comes from this same FBO, which must still be bound.
                  GL.Flush();

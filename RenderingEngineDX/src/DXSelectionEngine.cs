@@ -68,7 +68,6 @@ namespace RenderingEngineDX
             Context.Clear(true, true);
             Context.CurrentShaderOverride = SelectionShader;
             Context.CurrentCamera = camera;
-            // The pick matrix is pushed here with no matching pop in this method.
             Context.PushPreMultiplyProjectionMatrix(PickMatrix);
             Context.DepthTest = true;
             Context.DisableBlend();
@@ -76,6 +75,7 @@ namespace RenderingEngineDX
             Context.Draw.PointSize(4);
             Context.Draw.LineWidth(4);
             select_class.RenderForSelection(Context);
+            Context.PopProjectionMatrix();
             Context.CurrentShaderOverride = null;
 
             FBO.UnBind();

@@ -220,6 +220,8 @@ namespace Monolith.Tests.GLGeometry
                 engine.SUpdatePick(16, 16, 3, 3, rc.ViewportCamera);
                 Assert.Same(square, engine.MouseOver);
                 Assert.True(engine.Mouse3D.Length < 0.01, "picked point " + engine.Mouse3D.x + ", " + engine.Mouse3D.y + ", " + engine.Mouse3D.z);
+                // The pick window is taken off the projection again.
+                Assert.Equal(rc.ViewportCamera.ProjectionMatrix.M, rc.ProjectionTransform.Current.M);
 
                 // A second pick reuses the selection buffer and shaders.
                 engine.SUpdatePick(2, 2, 3, 3, rc.ViewportCamera);
