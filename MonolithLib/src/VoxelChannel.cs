@@ -232,18 +232,13 @@ namespace MonolithLib
                     for (int i = 0; i < mRx; i++)
                     {
                         double sc = Data[ptr];
-                        // This must come after the -z read, not before. Here it runs before line
-                        // 213 reads bk[ptrbk] for k > 0, so the -z term gets the current voxel's
-                        // own value.
-                        bk[ptrbk] = sc;
 
                         // Six-neighbour average over 7 samples, done in place. Voxels ahead (+x,
                         // +y, +z) are still unmodified in Data. Voxels behind come from bk, which
                         // keeps this slice's pre-soften values for -x and -y. At -z, bk[ptrbk]
-                        // still holds the previous slice's original value until line 211
-                        // overwrites it. That is why line 211 must run after nothing else reads
-                        // bk[ptrbk]. At the volume border, a missing neighbour is replaced by the
-                        // centre value.
+                        // still holds the previous slice's original value until it is
+                        // overwritten below, after the read. At the volume border, a missing
+                        // neighbour is replaced by the centre value.
                         Data[ptr] = (sc +
                                 (i == mRx - 1 ? sc : Data[ptr + 1]) +
                                 (j == mRy - 1 ? sc : Data[ptr + mRx]) +
@@ -251,6 +246,7 @@ namespace MonolithLib
                                 (i == 0 ? sc : bk[ptrbk - 1]) +
                                 (j == 0 ? sc : bk[ptrbk - mRx]) +
                                 (k == 0 ? sc :  bk[ptrbk]) ) * mult;
+                        bk[ptrbk] = sc;
 
                         ++ptr;
                         ++ptrbk;

@@ -99,6 +99,18 @@ namespace Monolith.Tests.MonolithLib
         }
 
         [Fact]
+        public void SoftenAveragesEachVoxelWithItsUnsoftenedNeighbours()
+        {
+            // a column of three voxels along z; the middle one takes 7 from the voxel below it
+            VoxelChannel c = new VoxelChannel(new double[] { 7, 0, 0 }, 1, 1, 3);
+            c.Soften();
+
+            Assert.Equal(6, c.Data[0], 9);
+            Assert.Equal(1, c.Data[1], 9);
+            Assert.Equal(0, c.Data[2], 9);
+        }
+
+        [Fact]
         public void HistogramSpansTheValuesOfTheChannel()
         {
             VoxelChannel c = new VoxelChannel(VoxelImageLayout.SHAPECHANNEL);
