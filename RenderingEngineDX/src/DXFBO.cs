@@ -45,6 +45,7 @@ namespace RenderingEngineDX
         #endregion
 
         private bool disposed;
+        private bool sharedDepth;
 
         #region Initialization
         private void Initialize(DXRenderingContext context, int w, int h, int bcount, bool isfloat, bool interpolate)
@@ -78,11 +79,11 @@ namespace RenderingEngineDX
         public DXFBO(DXRenderingContext context, int w, int h, int bcount, bool isfloat, bool interpolate,DepthStencilBuffer renderFBO = null)
             : base(context, w, h,bcount,isfloat, interpolate)
         {
-            // A supplied depth buffer is shared rather than owned, but Destroy still disposes
-            // DTarget.
+            // A supplied depth buffer is shared rather than owned, so Destroy leaves it to its
+            // owner.
             if (renderFBO == null)
                 DTarget = DepthStencilBuffer.New(context.Device, w, h, DepthFormat.Depth32);
-            else DTarget = renderFBO;
+            else { DTarget = renderFBO; sharedDepth = true; }
 
             Initialize(context, w, h, bcount, isfloat, interpolate);
         }
@@ -143,7 +144,7 @@ namespace RenderingEngineDX
                 }
             RTarget = null;
 
-            if (DTarget != null)
+            if (DTarget != null && !sharedDepth)
                 DTarget.Dispose();
             DTarget = null;
         }
@@ -236,9 +237,10 @@ namespace RenderingEngineDX
             if (ColorStaging == null)
                 ColorStaging = new Texture[RTarget.Length];
 
-            // A new staging texture is made on every call, replacing any earlier one for this
-            // target.
-            ColorStaging[target] = RTarget[target].ToStaging();
+            // As in ReadDepth, the staging texture is made on the first read of this target and
+            // reused.
+            if (ColorStaging[target] == null)
+                ColorStaging[target] = RTarget[target].ToStaging();
 
             Texture CStaging = ColorStaging[target];
             RenderTarget2D HDRrt = RTarget[target];

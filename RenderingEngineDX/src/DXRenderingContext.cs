@@ -461,11 +461,11 @@ namespace RenderingEngineDX
             {
                 dmask = value;
                 
-                // Turning the mask on selects Default even while the test is off, which turns
-                // testing back on on the device.
+                // Turning the mask on selects Default only while the test is on; with the test off
+                // it stays None.
                 if (dmask)
                 {
-                  Device.SetDepthStencilState(Device.DepthStencilStates.Default);
+                  Device.SetDepthStencilState(dstate ? Device.DepthStencilStates.Default : Device.DepthStencilStates.None);
                 }
                 else
                 {
