@@ -219,7 +219,7 @@ namespace CSerializer
         static DWrite WULONG = (BinaryWriter b, object o) => b.Write((UInt64)o);
         static DRead RULONG = (BinaryReader r) => r.ReadUInt64();
 
-        static DWrite WSTRING = (BinaryWriter b, object o) => b.Write((String)o);
+        static DWrite WSTRING = (BinaryWriter b, object o) => b.Write((String)o ?? String.Empty);
         static DRead RSTRING = (BinaryReader r) => r.ReadString();
 
         static DWrite WDOUBLE = (BinaryWriter b, object o) => b.Write((Double)o);

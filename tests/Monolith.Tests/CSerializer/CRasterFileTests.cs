@@ -18,6 +18,7 @@ namespace Monolith.Tests.CSerializer
             f.AddToken("Version", 3);
             f.BeginGroup("Image");
             f.AddToken("Name", "voxels");
+            f.AddToken("Tags", new[] { "shape", null });
             f.AddToken("Size", new double[,] { { 1.5, 2.5 }, { 3.5, 4.5 }, { 5.5, 6.5 } });
             f.BeginGroup("Channel");
             f.AddToken("Data", new byte[] { 1, 2, 250 });
@@ -36,6 +37,7 @@ namespace Monolith.Tests.CSerializer
                 Assert.Equal(new[] { "Version", "Image", "Empty", "Last" }, r.Children.ConvertAll(c => c.Name));
                 Assert.Equal(3, r.GetDataByName<int>("Version"));
                 Assert.Equal("voxels", r.GetDataByPath<string>("Image.Name"));
+                Assert.Equal(new[] { "shape", "" }, r.GetDataByPath<string[]>("Image.Tags"));
                 Assert.Equal(new double[,] { { 1.5, 2.5 }, { 3.5, 4.5 }, { 5.5, 6.5 } }, r.GetDataByPath<double[,]>("Image.Size"));
                 Assert.Equal(new byte[] { 1, 2, 250 }, r.GetDataByPath<byte[]>("Image.Channel.Data"));
                 Assert.True(r.GetDataByPath<bool>("Image.Visible"));
