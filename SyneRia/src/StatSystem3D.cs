@@ -788,16 +788,14 @@ namespace SyneRia
                     {
                         CurrentLoadCase = j;
                         int res = SolveSystem(OptPenalizationFactor);
-                        // An early return skips restoring CurrentLoadCase and skips
-                        // EndOptimization.
-                        if (res != 0) return;	// abort optimization if analysis fails
+                        if (res != 0) { CurrentLoadCase = savedLoadCase; EndOptimization(); return; }	// abort optimization if analysis fails
                         OptimizationPostAnalysisStep();
                     }
                 }
                 else
                 {
                     int res = SolveSystem(OptPenalizationFactor);
-                    if (res != 0) return;	// abort optimization if analysis fails
+                    if (res != 0) { EndOptimization(); return; }	// abort optimization if analysis fails
                     OptimizationPostAnalysisStep();
                     
                 }

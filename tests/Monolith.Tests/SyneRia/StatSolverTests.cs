@@ -254,6 +254,22 @@ namespace Monolith.Tests.SyneRia
         }
 
         [Fact]
+        public void UnsupportedBlock_OptimizationStopsAndGivesBackTheLoadCase()
+        {
+            // Nothing holds the block, so the first solve fails and the optimisation ends there.
+            var sys = new StatSystem3D();
+            sys.SetDimensions(0, 0, 0, 2, 1, 1, 2);
+            sys.LoadCases.Add(new LoadCase(1, "A"));
+            sys.LoadCases.Add(new LoadCase(1, "B"));
+            sys.CurrentLoadCase = 1;
+            sys.OptEndTime = DateTime.MinValue;
+            sys.Optimization(1, true);
+
+            Assert.Equal(1, sys.CurrentLoadCase);
+            Assert.NotEqual(DateTime.MinValue, sys.OptEndTime);
+        }
+
+        [Fact]
         public void Plate2D_DeadLoad_AddsUpToThePlateWeight()
         {
             var sys = new StatSystem2D();
