@@ -76,6 +76,7 @@ namespace WinFormControlExtensions
 
             scrollBarV.Show();
             TheScroll.Top = 0;
+            scrollBarV.Y0 = 0;
             // A strip 10 pixels wide on the right side is kept for the scroll bar.
             TheScroll.Width = Width - 10;
 
@@ -120,6 +121,8 @@ namespace WinFormControlExtensions
                     scrollBarV.Height = Height;
                     scrollBarV.ContainerHeight = Height;
                     scrollBarV.ContentHeight = TheScroll.Height;
+                    // The bar may have clamped its offset to the new heights.
+                    TheScroll.Top = -(int)scrollBarV.Y0;
                     }
                 else
                     {

@@ -163,6 +163,31 @@ namespace Monolith.Tests.WinFormControlExtensions
             Assert.Equal(0.25, got.R);
         }
 
+        [Fact]
+        public void CScrollablePanel_ContentStaysWhereTheBarShowsIt()
+        {
+            var p = new CScrollablePanel { Height = 100 };
+            var content = new Control { Parent = p.TheScroll, Height = 300 };
+            p.PerformLayout();
+            var bar = (CSideScrollBar)p.Controls[0]; // brought to the front
+
+            // Two pages down, then the content shrinks to 150: the bar can go down 50 only.
+            Raise(bar, "OnMouseDown", Left(2, 95));
+            Raise(bar, "OnMouseDown", Left(2, 95));
+            content.Height = 150;
+            p.PerformLayout();
+            Assert.Equal(50f, bar.Y0);
+            Assert.Equal(-50, p.TheScroll.Top);
+
+            // Hidden and shown again, the bar starts at the top with the content.
+            content.Height = 50;
+            p.PerformLayout();
+            content.Height = 300;
+            p.PerformLayout();
+            Assert.Equal(0f, bar.Y0);
+            Assert.Equal(0, p.TheScroll.Top);
+        }
+
         class Gauge
         {
             double level;
